@@ -12,6 +12,11 @@ namespace PocketTopo
     ///Calibration
     ///////////////////////////////////////////////////////////////////////////
 
+    /// <summary>
+    /// Calibration groups: readings of one group are the same shot at different rolls.
+    /// </summary>
+    enum Groups : byte { None = 0, A = 1, B = 2 }
+
     class CalibEntry
     {
         /// <summary>

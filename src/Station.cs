@@ -69,10 +69,10 @@ namespace PocketTopo
 			// An inclination past vertical is folded back: reflected about FLAT and the azimuth
 			// turned by FLAT, so the same direction is stored with the inclination inside plus or
 			// minus RIGHT.
-			if (i > Angle.RIGHT || i < -Angle.RIGHT)
+			if (i > Angle.A90DEG || i < -Angle.A90DEG)
 			{
-				i = Angle.FLAT - i;
-				d = d + Angle.FLAT;
+				i = Angle.A180DEG - i;
+				d = d + Angle.A180DEG;
 			}
 			from = f;
 			to = t;
@@ -403,7 +403,7 @@ namespace PocketTopo
 				if (dist == 0)
 					return (Angle) int.MinValue;
 				else if (num == from)
-					return azimuth + Angle.FLAT;
+					return azimuth + Angle.A180DEG;
 				else
 					return azimuth;
 			}
@@ -597,7 +597,7 @@ namespace PocketTopo
 					pen = MainForm.selected;
 				// Splays steeper than half a right angle are hidden in plan view unless selected
 				// or drawn with the cross-section pen, in which case they are dashed.
-				if (to == ID.UNDEF && Math.Abs(incl) > Angle.RIGHT >> 1)
+				if (to == ID.UNDEF && Math.Abs(incl) > Angle.A90DEG >> 1)
 				{
 					if (idx == survey.selectedRow)
 						pen = MainForm.selectedDa;
@@ -662,7 +662,7 @@ namespace PocketTopo
 		{
 			// Shots steeper than half a right angle mostly point out of the horizontal section
 			// plane, so they are dashed.
-			if (Math.Abs(incl) > Angle.RIGHT >> 1)
+			if (Math.Abs(incl) > Angle.A90DEG >> 1)
 			{
 				pen = MainForm.shotDa;
 			}
@@ -991,7 +991,7 @@ namespace PocketTopo
 				if (start != null && (flags & Flags.invisible) == 0)
 				{
 					p0 = new Point(start.x, start.y);
-					if (to == ID.UNDEF && Math.Abs(incl) > Angle.RIGHT >> 1)
+					if (to == ID.UNDEF && Math.Abs(incl) > Angle.A90DEG >> 1)
 						pen = MainForm.shotDa;
 					w.DxfLine(p0, p1, pen, 0, 0, 0, 0);
 				}
@@ -1022,7 +1022,7 @@ namespace PocketTopo
 					{
 						p1 = new Point(x + s.dx, y - s.dy);
 						pen = MainForm.shotXs;
-						if (Math.Abs(s.incl) > Angle.RIGHT >> 1)
+						if (Math.Abs(s.incl) > Angle.A90DEG >> 1)
 							pen = MainForm.shotDa;
 						w.DxfLine(p0, p1, pen, x0, y0, x0, y0);
 					}
