@@ -403,6 +403,18 @@ namespace PocketTopo {
 			Calibrate.statusBar	= statusBar;
 			statusBar.Text		= "";
 			Link.ProgressEvent += new EventHandler( ShowProgress );
+			database.ListChanged += new ListChangedEventHandler( BindGrid );
+			dataGrid.HandleCreated += new EventHandler( BindGrid );
+		}
+
+		/// <summary>
+		/// Mono's DataGrid fails when the first row arrives in an empty list or the grid has no
+		/// window yet, so the grid is bound to the table only while both are there.
+		/// </summary>
+		void BindGrid( object sender, EventArgs e ) {
+			object	source = ( database.Count > 0 && dataGrid.IsHandleCreated ) ? database : null;
+			if( dataGrid.DataSource != source )
+				dataGrid.DataSource = source;
 		}
 
 		/// <summary>

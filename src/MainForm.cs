@@ -278,6 +278,10 @@ namespace PocketTopo
             // Every survey change calls menu_Enable with a non-null sender. That marks the data
             // dirty and brings the matching grid to the front.
             this.survey = new Survey(database, references, new EventHandler(menu_Enable));
+            database.ListChanged += new System.ComponentModel.ListChangedEventHandler(BindGrid);
+            references.ListChanged += new System.ComponentModel.ListChangedEventHandler(BindGrid);
+            dataGrid.HandleCreated += new EventHandler(BindGrid);
+            dataGridRef.HandleCreated += new EventHandler(BindGrid);
             this.undo = survey.undo;
             this.mapMap = new Mapping(mapView);
             this.outlineMap = new Mapping(sketchView);
@@ -399,6 +403,25 @@ namespace PocketTopo
             {
                 rsEi.AddEventHandler(this, new EventHandler(SizeChanged));
             }
+        }
+
+        /// <summary>
+        /// Mono's DataGrid moves to the current row whenever its list changes and fails when that
+        /// row is not built yet (the first row of an empty list) or when the grid has no window
+        /// yet. So a grid is bound to its list only while the list has rows and the grid a window.
+        /// Both grids are checked, since binding one can bind the other to the form.
+        /// </summary>
+        private void BindGrid(object sender, EventArgs e)
+        {
+            BindGrid(dataGrid, database);
+            BindGrid(dataGridRef, references);
+        }
+
+        private static void BindGrid(DataGrid grid, BindingSource bs)
+        {
+            object source = (bs.Count > 0 && grid.IsHandleCreated) ? bs : null;
+            if (grid.DataSource != source)
+                grid.DataSource = source;
         }
 
         /// <summary>
