@@ -45,6 +45,8 @@ namespace PocketTopo {
 		private System.Windows.Forms.MenuItem menuStart;
 		private System.Windows.Forms.MenuItem menuStop;
 		private System.Windows.Forms.MenuItem menuUpdate;
+		// The empty list that the grid shows while the table has no rows (BindGrid).
+		private BindingSource noEntries = new BindingSource( typeof( CalibEntry ), "" );
 		private System.Windows.Forms.Label connFailed;
 		private System.Windows.Forms.Label inProgress;
 		private System.Windows.Forms.MenuItem menuEvaluate;
@@ -409,12 +411,14 @@ namespace PocketTopo {
 
 		/// <summary>
 		/// Mono's DataGrid fails when the first row arrives in an empty list or the grid has no
-		/// window yet, so the grid is bound to the table only while both are there.
+		/// window yet, so the grid shows the table only while both are there, and an empty list
+		/// otherwise. It does not repaint a changed row by itself either.
 		/// </summary>
 		void BindGrid( object sender, EventArgs e ) {
-			object	source = ( database.Count > 0 && dataGrid.IsHandleCreated ) ? database : null;
+			object	source = ( database.Count > 0 && dataGrid.IsHandleCreated ) ? database : noEntries;
 			if( dataGrid.DataSource != source )
 				dataGrid.DataSource = source;
+			dataGrid.Invalidate();
 		}
 
 		/// <summary>

@@ -57,6 +57,9 @@ namespace PocketTopo
         private Station contextStation;
         private string clipboard;
         private Extension extensions;
+        // The empty lists that the grids show while their own lists have no rows (BindGrid).
+        private BindingSource noStations = new BindingSource(typeof(Station), "");
+        private BindingSource noReferences = new BindingSource(typeof(Reference), "");
 
         private System.Windows.Forms.MainMenu mainMenu;
         private System.Windows.Forms.MenuItem menuMenu;
@@ -377,6 +380,7 @@ namespace PocketTopo
             // through survey.Append and survey.Insert, which keeps undo in step.
             database.AllowNew = false;
             references.AllowNew = false;
+            noStations.AllowNew = false;
 
             // RowHeadersVisible is looked up by reflection because the property may not exist. If
             // the lookup returns null, row headers are left as they are.
@@ -408,20 +412,22 @@ namespace PocketTopo
         /// <summary>
         /// Mono's DataGrid moves to the current row whenever its list changes and fails when that
         /// row is not built yet (the first row of an empty list) or when the grid has no window
-        /// yet. So a grid is bound to its list only while the list has rows and the grid a window.
-        /// Both grids are checked, since binding one can bind the other to the form.
+        /// yet. So a grid shows its list only while the list has rows and the grid a window, and
+        /// an empty list otherwise. Both grids are checked, since binding one can bind the other
+        /// to the form. Nor does it repaint a changed row by itself.
         /// </summary>
         private void BindGrid(object sender, EventArgs e)
         {
-            BindGrid(dataGrid, database);
-            BindGrid(dataGridRef, references);
+            BindGrid(dataGrid, database, noStations);
+            BindGrid(dataGridRef, references, noReferences);
         }
 
-        private static void BindGrid(DataGrid grid, BindingSource bs)
+        private static void BindGrid(DataGrid grid, BindingSource bs, BindingSource empty)
         {
-            object source = (bs.Count > 0 && grid.IsHandleCreated) ? bs : null;
+            object source = (bs.Count > 0 && grid.IsHandleCreated) ? bs : empty;
             if (grid.DataSource != source)
                 grid.DataSource = source;
+            grid.Invalidate();
         }
 
         /// <summary>
