@@ -1,0 +1,90 @@
+using System;
+using System.Threading;
+using PocketTopo;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class LinkTests : IDisposable
+{
+	readonly Instrument instrument = new Instrument(0.2);
+	readonly string port;
+
+	public LinkTests()
+	{
+		Config.Open();
+		port = Config.portName;
+		Config.portName = instrument.Port;
+		Link.Open();
+	}
+
+	public void Dispose()
+	{
+		Link.Cleanup();
+		Config.portName = port;
+		instrument.Dispose();
+	}
+
+	[Fact]
+	public void ShotArrivesIsAcknowledgedAndItsRepeatsAreIgnored()
+	{
+		Assert.True(Link.IsConnected());
+		instrument.Type("5.25 90 -10 45");
+		Assert.True(instrument.WaitFor("sent again"));
+		// The shot is now waiting in the port several times over: one tick takes the first copy.
+		Thread.Sleep(500);
+		int dist;
+		short azimuth, incl;
+		byte roll;
+		Assert.True(Link.Poll(out dist, out azimuth, out incl, out roll));
+		Assert.Equal(5250, dist);
+		Assert.Equal(0x4000, azimuth);
+		Assert.Equal(-1820, incl);
+		Assert.Equal(32, roll);
+		for (int i = 0; i < 4; i++)
+			Assert.False(Link.Poll(out dist, out azimuth, out incl, out roll));
+		Assert.True(instrument.WaitFor("ack shot 5.25 90 -10 45"));
+	}
+
+	[Fact]
+	public void CoefficientsAreWrittenToAndReadFromTheInstrument()
+	{
+		int steps = 0;
+		EventHandler progress = (s, e) => steps++;
+		Link.ProgressEvent += progress;
+		try
+		{
+			byte[] coeff = new byte[48];
+			for (int i = 0; i < coeff.Length; i++)
+				coeff[i] = (byte)(i * 5);
+			Assert.True(Link.StartWrite(Calibrate.COEFF_ADDR, coeff));
+			PollWhileBusy();
+			Assert.Equal(12, Link.Progress());
+			Assert.True(instrument.WaitFor("write 0x803c"));
+
+			byte[] read = new byte[48];
+			Assert.True(Link.StartRead(Calibrate.COEFF_ADDR, read));
+			PollWhileBusy();
+			Assert.Equal(12, Link.Progress());
+			Assert.Equal(coeff, read);
+			Assert.Equal(24, steps);
+		}
+		finally
+		{
+			Link.ProgressEvent -= progress;
+		}
+	}
+
+	static void PollWhileBusy()
+	{
+		int dist;
+		short azimuth, incl;
+		byte roll;
+		for (int i = 0; i < 200 && Link.Busy(); i++)
+		{
+			Thread.Sleep(20);
+			Link.Poll(out dist, out azimuth, out incl, out roll);
+		}
+		Assert.False(Link.Busy());
+	}
+}
