@@ -391,6 +391,13 @@ namespace PocketTopo
                 prop.SetValue(dataGridTableStyleRef, false, null);
             }
 
+            // The desktop framework's DataGrid opens a text box of its own over a tapped cell,
+            // which then takes the next tap. The grids are edited through textData and textComm,
+            // so that box is hidden whenever it shows.
+            foreach (DataGridTableStyle style in new DataGridTableStyle[] { dataGridTableStyle1, dataGridTableStyleRef })
+                foreach (DataGridTextBoxColumn column in style.GridColumnStyles)
+                    column.TextBox.VisibleChanged += new EventHandler(HideGridTextBox);
+
             // The MouseWheel event is found only on the desktop framework. Its presence is what
             // sets pcLayout, and the wheel then zooms both views.
             EventInfo msEi = typeof(Control).GetEvent("MouseWheel");
@@ -428,6 +435,11 @@ namespace PocketTopo
             if (grid.DataSource != source)
                 grid.DataSource = source;
             grid.Invalidate();
+        }
+
+        private void HideGridTextBox(object sender, EventArgs e)
+        {
+            ((Control)sender).Visible = false;
         }
 
         /// <summary>

@@ -681,8 +681,10 @@ using System.Drawing;
 		w.WriteLine("DATA");
 		for (int i = dataBoundary; i < database.Count; i++) {
 		    Station d = (Station)database[i];
-		    // Repeated shots are written once, from the first row of each group.
+		    // Repeated shots, forward or reversed, are merged into the first row of each group
+		    // (EvalData) and written once, from that row.
 		    if (First(database,i) != i) continue;
+		    if (i > dataBoundary && d.to != ID.UNDEF && ((Station)database[i-1]).from == d.to && ((Station)database[i-1]).to == d.from) continue;
 		    if (d.trip != id) continue;
 		    d.WriteTherion(w);
 		}

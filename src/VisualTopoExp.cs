@@ -117,6 +117,8 @@ namespace PocketTopo
 			wr.Write(" Clino ");
 			wr.Write(Config.fullCircle == 360 ? "Degd" : "Gra");
 
+			// The sign stands before the value, apart from the unit.
+			wr.Write(' ');
 			if (v > 0) wr.Write('-');
 			else v = -v;
 
@@ -126,7 +128,7 @@ namespace PocketTopo
 			int min = (int)d;
 			d = (d - min) * 60;
 			int sec = (int)d;
-            wr.Write(" {0:d}.{1:d2}{2:d2} ", deg, min, sec);
+            wr.Write("{0:d}.{1:d2}{2:d2} ", deg, min, sec);
 
 			wr.WriteLine("Dir,Dir,Dir Inc Std");
 		}

@@ -79,7 +79,6 @@ namespace PocketTopo
 						str.Substring(i+1);
 					i++;
 				}
-				i++;
 			}
 			int j = str.IndexOf('.');
 			// Without a '.', '_' is used as the separator instead.
