@@ -1,0 +1,134 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using PocketTopo;
+using Xunit;
+
+public class MainWindowTests : IDisposable
+{
+	readonly Window window = new Window();
+
+	public void Dispose()
+	{
+		window.Dispose();
+	}
+
+	static byte[] Bytes(Drawing drawing)
+	{
+		MemoryStream ms = new MemoryStream();
+		drawing.Write(new FileWriter(new BinaryWriter(ms)));
+		return ms.ToArray();
+	}
+
+	[Fact]
+	public void StartShowsTheFirstStationRow()
+	{
+		DataGrid grid = window.Get<DataGrid>("dataGrid");
+		Assert.Same(window.Survey.database, grid.DataSource);
+		Assert.Single(window.Survey.database);
+		Assert.Equal("1.0", grid[0, 0]);
+	}
+
+	/// <summary>A tap as the grid gets it: mouse down, then click.</summary>
+	void Tap(DataGrid grid, int row, int col)
+	{
+		Rectangle cell = grid.GetCellBounds(row, col);
+		MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, cell.X + cell.Width / 2, cell.Y + cell.Height / 2, 0);
+		typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { e });
+		typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { EventArgs.Empty });
+		Application.DoEvents();
+	}
+
+	[Fact]
+	public void TappedCellIsEditedInTheProgramsEditorWhichRefusesABadValue()
+	{
+		DataGrid grid = window.Get<DataGrid>("dataGrid");
+		TextBox textData = window.Get<TextBox>("textData");
+		Tap(grid, 0, 2);
+		// The grid's own text box stays hidden, so the second tap reaches the grid.
+		Assert.False(((DataGridTextBoxColumn)window.Get<DataGridTableStyle>("dataGridTableStyle1").GridColumnStyles[2]).TextBox.Visible);
+		Assert.False(textData.Visible);
+		Tap(grid, 0, 2);
+		Assert.True(textData.Visible);
+
+		textData.Text = "abc";
+		window.Call("Form_KeyDown", window.Form, new KeyEventArgs(Keys.Return));
+		Assert.True(textData.Visible);
+		Assert.Equal("0.000", grid[0, 2]);
+
+		textData.Text = "12.5";
+		window.Call("Form_KeyDown", window.Form, new KeyEventArgs(Keys.Tab));
+		// Tab enters the value and moves the editor on to the next column.
+		Assert.Equal("12.500", grid[0, 2]);
+		Assert.True(textData.Visible);
+		Assert.Equal(new DataGridCell(0, 3), grid.CurrentCell);
+	}
+
+	[Fact]
+	public void ShotLandsInTheEmptyGridOfAStartWhoseSurveyIsGone()
+	{
+		using (Window started = new Window("gone.top"))
+		{
+			Assert.Empty(started.Survey.database);
+			// As the timer does when the link reports a shot.
+			started.Survey.AppendNew(new Station(ID.UNDEF, ID.UNDEF, 5000, (Angle)0x4000, (Angle)0, 0, Trip.NewIdx()));
+			Application.DoEvents();
+			DataGrid grid = started.Get<DataGrid>("dataGrid");
+			Assert.Same(started.Survey.database, grid.DataSource);
+			Assert.Equal("5.000", grid[0, 2]);
+		}
+	}
+
+	[Fact]
+	public void SavedSurveyOpensWithTheSameRowsSketchAndTemplates()
+	{
+		window.Shot("1.0", "1.1", "10", "90", "0");
+		window.Shot("1.1", "1.2", "5", "0", "10");
+		window.Survey.Change(window.Survey.references, 0, 1, "100");
+		Polygon line = Polygon.AddNew(window.Form.dataSet.outline, 10, 10, MainForm.black);
+		line.AddPoint(60, 40);
+		string file = Path.Combine(window.Folder, "cave.top");
+		window.Form.dataSet.Write(file);
+		string positions = window.Positions();
+		byte[] sketch = Bytes(window.Form.dataSet.outline);
+		// A second file in the folder loads as a read-only template with its fixed point.
+		window.Survey.Change(window.Survey.references, 0, 0, "2.0");
+		window.Form.dataSet.Write(Path.Combine(window.Folder, "other.top"));
+
+		DataSet.Reset();
+		window.Call("menuNewCave_Click", null, EventArgs.Empty);
+		Config.actualFile = file;
+		Assert.True(window.Form.dataSet.Load(file));
+		Application.DoEvents();
+
+		Assert.Contains(positions, window.Positions());
+		Assert.Equal(sketch, Bytes(window.Form.dataSet.outline));
+		Assert.Equal(2, window.Survey.references.Count);
+		Assert.Same(window.Survey.database, window.Get<DataGrid>("dataGrid").DataSource);
+	}
+
+	[Fact]
+	public void TableAndSketchEditsAreUndoneAndRedone()
+	{
+		window.Shot("1.0", "1.1", "10", "90", "0");
+		Undo undo = window.Survey.undo;
+		undo.DoUndo();
+		Assert.Single(window.Survey.database);
+		undo.DoUndo();
+		Assert.Equal("0.0", ((Station)window.Survey.database[0]).Incl);
+		undo.DoRedo();
+		undo.DoRedo();
+		Assert.Equal(2, window.Survey.database.Count);
+
+		Drawing outline = window.Form.dataSet.outline;
+		Polygon.AddNew(outline, 10, 10, MainForm.black).AddPoint(60, 40);
+		Assert.True(outline.CanUndo());
+		outline.Undo(window.Get<SketchView>("sketchView"));
+		Assert.False(outline.CanUndo());
+		Assert.True(outline.CanRedo());
+		outline.Redo(window.Get<SketchView>("sketchView"));
+		Assert.True(outline.CanUndo());
+	}
+}
