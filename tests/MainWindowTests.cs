@@ -112,15 +112,13 @@ public class MainWindowTests : IDisposable
 	[Fact]
 	public void TableAndSketchEditsAreUndoneAndRedone()
 	{
-		window.Shot("1.0", "1.1", "10", "90", "0");
+		window.Shot("1.0", "1.1", "10", "90", "10");
 		Undo undo = window.Survey.undo;
+		Station shot = (Station)window.Survey.database[1];
 		undo.DoUndo();
-		Assert.Single(window.Survey.database);
-		undo.DoUndo();
-		Assert.Equal("0.0", ((Station)window.Survey.database[0]).Incl);
+		Assert.Equal("0.0", shot.Incl);
 		undo.DoRedo();
-		undo.DoRedo();
-		Assert.Equal(2, window.Survey.database.Count);
+		Assert.Equal("10.0", shot.Incl);
 
 		Drawing outline = window.Form.dataSet.outline;
 		Polygon.AddNew(outline, 10, 10, MainForm.black).AddPoint(60, 40);

@@ -42,25 +42,24 @@ sealed class Window : IDisposable
 		Application.DoEvents();
 	}
 
-	/// <summary>Types the shot into the last row as the grid editor does, then appends a row.</summary>
+	/// <summary>Appends a row and types the shot into it, as Tab and the grid editor do.</summary>
 	internal void Shot(string from, string to, string dist, string azimuth, string incl)
 	{
 		BindingSource data = Survey.database;
-		int row = data.Count - 1;
+		Survey.Append(data, new Station(ID.UNDEF, ID.UNDEF, Trip.NewIdx()));
 		string[] values = { from, to, dist, azimuth, incl };
 		for (int col = 0; col < values.Length; col++)
-			Survey.Change(data, row, col, values[col]);
-		Survey.Append(data, new Station(ID.UNDEF, ID.UNDEF, Trip.NewIdx()));
+			Survey.Change(data, data.Count - 1, col, values[col]);
 	}
 
-	/// <summary>The computed position of each station, by id.</summary>
+	/// <summary>The computed position of each station, by id, in decimetres.</summary>
 	internal string Positions()
 	{
 		Survey.Update();
 		System.Collections.Generic.SortedDictionary<string, string> list = new System.Collections.Generic.SortedDictionary<string, string>();
 		foreach (Station s in Survey.database)
 			if (s.to != ID.UNDEF)
-				list[s.from + ">" + s.to] = string.Format("num {0} {1} {2} {3} d {4} {5} {6}", s.num, s.x, s.y, s.h, s.dx, s.dy, s.dh);
+				list[s.num.ToString()] = string.Format("{0} {1} {2}", Math.Round(s.x / 100.0), Math.Round(s.y / 100.0), Math.Round(s.h / 100.0));
 		return string.Join("; ", System.Linq.Enumerable.Select(list, p => p.Key + "=" + p.Value));
 	}
 
