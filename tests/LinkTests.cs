@@ -75,6 +75,31 @@ public class LinkTests : IDisposable
 		}
 	}
 
+	[Fact]
+	public void CalibrationModeSendsReadingsThatArriveAsRows()
+	{
+		System.Windows.Forms.BindingSource database = new System.Windows.Forms.BindingSource();
+		database.DataSource = typeof(CalibEntry);
+		Calibrate.database = database;
+		Calibrate.statusBar = new System.Windows.Forms.StatusBar();
+		Assert.True(Link.StartCalib());
+		Assert.True(instrument.WaitFor("calibration started"));
+		instrument.Type("100 -200 24000 24000 300 -50");
+		int dist;
+		short azimuth, incl;
+		byte roll;
+		for (int i = 0; i < 100 && !instrument.Output.Contains("ack M"); i++)
+		{
+			Thread.Sleep(50);
+			Link.Poll(out dist, out azimuth, out incl, out roll);
+		}
+		CalibEntry e = (CalibEntry)Assert.Single(database);
+		Assert.Equal("-200", e.Gy);
+		Assert.Equal("-50", e.Mz);
+		Assert.True(Link.StopCalib());
+		Assert.True(instrument.WaitFor("calibration stopped"));
+	}
+
 	static void PollWhileBusy()
 	{
 		int dist;

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using PocketTopo;
@@ -128,5 +129,101 @@ public class MainWindowTests : IDisposable
 		Assert.True(outline.CanRedo());
 		outline.Redo(window.Get<SketchView>("sketchView"));
 		Assert.True(outline.CanUndo());
+	}
+
+	[Fact]
+	public void DataPressedAgainShowsTheReferenceGrid()
+	{
+		window.Press("toolBarData");
+		DataGrid grid = window.Get<DataGrid>("dataGridRef");
+		Assert.True(grid.Visible);
+		Assert.Same(window.Survey.references, grid.DataSource);
+		Assert.Equal("1.0", grid[0, 0]);
+		window.Press("toolBarData");
+		Assert.False(grid.Visible);
+	}
+
+	[Fact]
+	public void ContextMenuInsertsARowAtTheTappedRow()
+	{
+		window.Shot("1.0", "1.1", "10", "90", "0");
+		DataGrid grid = window.Get<DataGrid>("dataGrid");
+		Rectangle cell = grid.GetCellBounds(1, 2);
+		typeof(MainForm).GetField("contextPos", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(window.Form, new Point(cell.X + 2, cell.Y + 2));
+		window.Call("menuInsert_Click", null, EventArgs.Empty);
+		Assert.Equal(3, window.Survey.database.Count);
+		Assert.Equal("", ((Station)window.Survey.database[1]).To);
+		Assert.Equal("1.1", ((Station)window.Survey.database[2]).To);
+	}
+
+	[Fact]
+	public void PlusStepsTheCurrentIdAndZoomsTheMap()
+	{
+		window.Shot("1.0", "1.1", "10", "90", "0");
+		window.Get<DataGrid>("dataGrid").CurrentCell = new DataGridCell(1, 1);
+		window.Press("toolBarPlus");
+		Assert.Equal("1.2", ((Station)window.Survey.database[1]).To);
+
+		window.Press("toolBarMap");
+		Mapping map = window.Form.dataSet.mapMap;
+		int scale = map.ScaleFactor();
+		window.Press("toolBarPlus");
+		Assert.NotEqual(scale, map.ScaleFactor());
+	}
+
+	[Fact]
+	public void SketchKeysPickThePens()
+	{
+		window.Press("toolBarSketch");
+		SketchView sketch = window.Get<SketchView>("sketchView");
+		window.Call("Form_KeyDown", window.Form, new KeyEventArgs(Keys.D6));
+		Assert.Same(MainForm.red, sketch.pen);
+		Assert.True(window.Get<PictureBox>("pictSelRed").Visible);
+		window.Call("Form_KeyDown", window.Form, new KeyEventArgs(Keys.D8));
+		Assert.Null(sketch.pen);
+		Assert.True(sketch.erase);
+	}
+
+	[Fact]
+	public void GradsOptionShowsAnglesInGrads()
+	{
+		window.Shot("1.0", "1.1", "10", "90", "0");
+		window.Call("menuGrad_Click", null, EventArgs.Empty);
+		try
+		{
+			Assert.Equal(400, Config.fullCircle);
+			Assert.Equal("100.0", ((Station)window.Survey.database[1]).Azimuth);
+		}
+		finally
+		{
+			window.Call("menuDeg_Click", null, EventArgs.Empty);
+		}
+	}
+
+	[Fact]
+	public void ExtensionsInstallTheirMenuItems()
+	{
+		Assert.Contains(Exporter.menu.MenuItems.Cast<MenuItem>(), m => m.Text == "Toporobot...");
+		Assert.Contains(Exporter.menu.MenuItems.Cast<MenuItem>(), m => m.Text == "VisualTopo...");
+		Assert.Contains(Importer.menu.MenuItems.Cast<MenuItem>(), m => m.Text == "Toporobot...");
+		Assert.Contains(Importer.menu.MenuItems.Cast<MenuItem>(), m => m.Text == "VisualTopo...");
+	}
+
+	[Fact]
+	public void TripDialogKeepsTheNextTripsComment()
+	{
+		string comment = Config.tripComment;
+		try
+		{
+			TripForm trip = new TripForm(null, window.Survey, true);
+			trip.Show();
+			((TextBox)typeof(TripForm).GetField("textComment", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(trip)).Text = "Main passage";
+			trip.Close();
+			Assert.Equal("Main passage", Config.tripComment);
+		}
+		finally
+		{
+			Config.tripComment = comment;
+		}
 	}
 }

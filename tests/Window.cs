@@ -36,6 +36,12 @@ sealed class Window : IDisposable
 		return (T)typeof(MainForm).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
 	}
 
+	/// <summary>A press of the toolbar button as the toolbar reports it.</summary>
+	internal void Press(string button)
+	{
+		Call("toolBar_ButtonClick", null, new ToolBarButtonClickEventArgs(Get<ToolBarButton>(button)));
+	}
+
 	internal void Call(string method, params object[] args)
 	{
 		typeof(MainForm).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Form, args);
