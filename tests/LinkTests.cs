@@ -47,6 +47,29 @@ public class LinkTests : IDisposable
 	}
 
 	[Fact]
+	public void AutoConnectReopensADisconnectedPort()
+	{
+		bool auto = Config.autoConnect;
+		try
+		{
+			Link.Close();
+			Assert.False(Link.IsOpen());
+			Config.autoConnect = true;
+			int dist;
+			short azimuth, incl;
+			byte roll;
+			// Every twelfth tick checks the connection.
+			for (int i = 0; i < 12; i++)
+				Link.Poll(out dist, out azimuth, out incl, out roll);
+			Assert.True(Link.IsConnected());
+		}
+		finally
+		{
+			Config.autoConnect = auto;
+		}
+	}
+
+	[Fact]
 	public void CoefficientsAreWrittenToAndReadFromTheInstrument()
 	{
 		int steps = 0;
