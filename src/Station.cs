@@ -66,9 +66,9 @@ namespace PocketTopo
 
 		internal Station(ID f, ID t, int l, Angle d, Angle i, byte r, short tr)
 		{
-			// An inclination past vertical is folded back: reflected about FLAT and the azimuth
-			// turned by FLAT, so the same direction is stored with the inclination inside plus or
-			// minus RIGHT.
+			// An inclination past vertical is folded back: reflected about A180DEG and the azimuth
+			// turned by A180DEG, so the same direction is stored with the inclination inside plus
+			// or minus A90DEG.
 			if (i > Angle.A90DEG || i < -Angle.A90DEG)
 			{
 				i = Angle.A180DEG - i;
