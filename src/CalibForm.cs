@@ -410,15 +410,11 @@ namespace PocketTopo {
 		}
 
 		/// <summary>
-		/// Mono's DataGrid fails when the first row arrives in an empty list or the grid has no
-		/// window yet, so the grid shows the table only while both are there, and an empty list
-		/// otherwise. It does not repaint a changed row by itself either.
+		/// The grid shows the table only while it has rows and the grid a window, as the main
+		/// window's grids do (MainForm.BindGrid).
 		/// </summary>
 		void BindGrid( object sender, EventArgs e ) {
-			object	source = ( database.Count > 0 && dataGrid.IsHandleCreated ) ? database : noEntries;
-			if( dataGrid.DataSource != source )
-				dataGrid.DataSource = source;
-			dataGrid.Invalidate();
+			MainForm.BindGrid( dataGrid, database, noEntries );
 		}
 
 		/// <summary>

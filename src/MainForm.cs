@@ -429,7 +429,7 @@ namespace PocketTopo
             BindGrid(dataGridRef, references, noReferences);
         }
 
-        private static void BindGrid(DataGrid grid, BindingSource bs, BindingSource empty)
+        internal static void BindGrid(DataGrid grid, BindingSource bs, BindingSource empty)
         {
             object source = (bs.Count > 0 && grid.IsHandleCreated) ? bs : empty;
             if (grid.DataSource != source)
