@@ -437,6 +437,10 @@ namespace PocketTopo {
 			prop = typeof( BindingSource ).GetProperty( "AllowRemove" );
 			if( prop != null && prop.CanWrite )
 				prop.SetValue( database, false, null );
+			// Where these cannot be set, the grid's own text box, which would write its text back
+			// into a cell, is hidden whenever it shows (MainForm.HideGridTextBox).
+			foreach( DataGridTextBoxColumn column in dataGridTableStyle1.GridColumnStyles )
+				column.TextBox.VisibleChanged += new EventHandler( MainForm.HideGridTextBox );
 		}
 		/// <summary>
 		/// Keeps the grid panel ending at the top of the status bar after a resize.

@@ -408,11 +408,13 @@ namespace PocketTopo
                 msEi.AddEventHandler(sketchView, new MouseEventHandler(MouseWheel));
             }
             // Resize is hooked by reflection as well. Where it is missing, panel heights stay as
-            // docking left them.
+            // docking left them. Under Mono the toolbar takes its height only when it is shown,
+            // which moves its top edge without a resize of the form.
             EventInfo rsEi = typeof(Control).GetEvent("Resize");
             if (rsEi != null)
             {
                 rsEi.AddEventHandler(this, new EventHandler(SizeChanged));
+                control.LocationChanged += new EventHandler(SizeChanged);
             }
         }
 
@@ -432,12 +434,15 @@ namespace PocketTopo
         internal static void BindGrid(DataGrid grid, BindingSource bs, BindingSource empty)
         {
             object source = (bs.Count > 0 && grid.IsHandleCreated) ? bs : empty;
+            // Nor does it move its current row off a removed last row; binding again does.
+            if (grid.DataSource == bs && grid.CurrentRowIndex >= bs.Count)
+                grid.DataSource = empty;
             if (grid.DataSource != source)
                 grid.DataSource = source;
             grid.Invalidate();
         }
 
-        private void HideGridTextBox(object sender, EventArgs e)
+        internal static void HideGridTextBox(object sender, EventArgs e)
         {
             ((Control)sender).Visible = false;
         }
@@ -1106,6 +1111,7 @@ namespace PocketTopo
             if (textData.Visible)
             {
                 CloseGridEdit(true);
+                if (Station.error) return;
                 activeCell.ColumnNumber++;
                 if (activeCell.ColumnNumber >= numColumns - 1)
                 {
@@ -1317,7 +1323,7 @@ namespace PocketTopo
             menuMeter.Checked = Config.unit == 1000d;
             // Units are compared by exact double equality: 1000 for metres and the feet value as
             // Config stores it. Any other value leaves both items unchecked.
-            menuFeet.Checked = Config.unit == 304.79999999999995;
+            menuFeet.Checked = Config.unit == Config.FEET;
 
             string name = Config.portName;
             int i = 0, n = 0;
@@ -1359,7 +1365,7 @@ namespace PocketTopo
         /// </summary>
         private void menuTitle_Click(object sender, EventArgs e)
         {
-            if (this.WindowState == FormWindowState.Maximized)
+            if (!Config.titleVisible)
             {
                 this.WindowState = FormWindowState.Normal;
                 Config.titleVisible = true;
@@ -1562,6 +1568,9 @@ namespace PocketTopo
         private void menuCalib_Click(object sender, EventArgs e)
         {
             this.calibForm.ShowDialog();
+            // The dialog's Deactivate told the link that the application went to the back, and
+            // Mono raises no Activated on this window when a modal dialog closes.
+            Link.appActive = true;
         }
 
         private void menuInfo_Click(object sender, EventArgs e)
@@ -3081,6 +3090,7 @@ namespace PocketTopo
             this.dataGridRef.Name = "dataGridRef";
             this.dataGridRef.RowHeadersVisible = false;
             this.dataGridRef.TableStyles.Add(this.dataGridTableStyleRef);
+            this.dataGridRef.TabStop = false;
             this.dataGridRef.DoubleClick += new System.EventHandler(this.dataGrid_DoubleClick);
             this.dataGridRef.CurrentCellChanged += new System.EventHandler(this.dataGrid_CurrentCellChanged);
             this.dataGridRef.MouseDown += new System.Windows.Forms.MouseEventHandler(this.dataGrid_MouseDown);

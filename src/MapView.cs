@@ -117,5 +117,12 @@ namespace PocketTopo
 		protected override void OnPaintBackground(PaintEventArgs a)
 		{
 		}
+		/// <summary>
+		/// The arrow keys pan the view (MainForm.Form_KeyDown) instead of moving the focus.
+		/// </summary>
+		protected override bool IsInputKey(Keys keyData)
+		{
+			return (keyData >= Keys.Left && keyData <= Keys.Down) || base.IsInputKey(keyData);
+		}
 	}
 }

@@ -84,13 +84,13 @@ namespace PocketTopo
 					SetNum(ref num, val);
 					break;
 				case 1:
-					grid.PutE(ref loc, val);
+					error = !grid.PutE(ref loc, val);
 					break;
 				case 2:
-					grid.PutN(ref loc, val);
+					error = !grid.PutN(ref loc, val);
 					break;
 				case 3:
-					grid.PutH(ref loc, val);
+					error = !grid.PutH(ref loc, val);
 					break;
 				default:
 					comment = (val != "") ? val : null;

@@ -49,7 +49,7 @@ namespace PocketTopo {
 				int unit = (int) Config.unit;
                                 // Grid spacing is Config.unit, widened to five units when a unit
                                 // is at most about one foot, so lines stay apart.
-                                if (Config.unit <= 304.79999999999995) unit = (int) (5*Config.unit);
+                                if (Config.unit <= Config.FEET) unit = (int) (5*Config.unit);
 				Rectangle world = new Rectangle();
 				map.Screen2World(e.ClipRectangle, ref world);
 				// Snaps the world rectangle down to whole grid steps; with unit 1000 and X 2350
@@ -159,6 +159,13 @@ namespace PocketTopo {
 		/// Left empty because OnPaint fills the whole buffer, which avoids flicker.
 		/// </summary>
 		protected override void OnPaintBackground(PaintEventArgs e) {}
+
+		/// <summary>
+		/// The arrow keys pan the view (MainForm.Form_KeyDown) instead of moving the focus.
+		/// </summary>
+		protected override bool IsInputKey(Keys keyData) {
+			return (keyData >= Keys.Left && keyData <= Keys.Down) || base.IsInputKey(keyData);
+		}
 
 		/// <summary>
 		/// Handlers for a separate move control, sharing the same drag state as the canvas.

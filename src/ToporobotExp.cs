@@ -177,8 +177,8 @@ namespace PocketTopo
 					rob.e = r.loc.e / 1000.0;
 					rob.n = r.loc.n / 1000.0;
 					rob.h = r.loc.alt / 1000.0;
-					rob.name = "";
-					if (cname != "")
+					// A reference found in a merged file keeps its name.
+					if (cname != "" || rob.name == null)
 						rob.name = cname;
 					// Only the first reference gets the cave name.
 					cname = "";	// further refs will be numbered

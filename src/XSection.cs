@@ -23,10 +23,10 @@ class XSection : Element {
 		XSection tag = new XSection();
 		tag.station = station;
 		tag.num = station.num;
-		if (!hor) {
+		if (hor) {
 			tag.direction = -1;
 		} else {
-			// The angle is kept as 0 to 65535. -1 marks a vertical section and cannot come from
+			// The angle is kept as 0 to 65535. -1 marks a horizontal section and cannot come from
 			// this cast.
 			tag.direction = (ushort)(int)station.FwAzimuth;
 			Station next = survey.SearchById(station.num.Next());

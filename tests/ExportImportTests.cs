@@ -116,4 +116,15 @@ public class ExportImportTests : IDisposable
 		import.Update();
 		Assert.Equal(positions, window.Positions());
 	}
+
+	[Fact]
+	public void ToporobotMergeKeepsTheFilesCaveName()
+	{
+		ToporobotExp export = new ToporobotExp();
+		export.WriteExport(null, File("cave.Text"), 1, 1, false, false, true, false);
+		window.Shot("1.3", "1.4", "3", "90", "0");
+		export.WriteExport(File("cave.Text"), File("cave.Text"), 1, 1, false, false, true, false);
+		using (StreamReader r = new StreamReader(File("cave.Text"), new MacEncoding()))
+			Assert.Equal("cave", ((Toporobot.Reference)Toporobot.Read(r).refs[1]).name);
+	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Threading;
 using PocketTopo;
 using Xunit;
@@ -48,6 +49,26 @@ public class LinkTests : IDisposable
 
 	[Fact]
 	public void AutoConnectReopensADisconnectedPort()
+	{
+		AssertAutoConnectReopens();
+	}
+
+	[Fact]
+	public void AutoConnectGoesOnAfterTheCalibrationDialogIsClosed()
+	{
+		using (Window window = new Window())
+		{
+			System.Windows.Forms.Form calib = window.Get<CalibForm>("calibForm");
+			// Activation comes from a window manager, which the tests run without: the dialog
+			// is activated, and deactivated as it closes, as one reports it.
+			Action<string> raise = name => typeof(System.Windows.Forms.Form).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(calib, new object[] { EventArgs.Empty });
+			window.Form.BeginInvoke((System.Windows.Forms.MethodInvoker)delegate { raise("OnActivated"); calib.Close(); raise("OnDeactivate"); });
+			window.Call("menuCalib_Click", null, EventArgs.Empty);
+		}
+		AssertAutoConnectReopens();
+	}
+
+	static void AssertAutoConnectReopens()
 	{
 		bool auto = Config.autoConnect;
 		try

@@ -37,6 +37,7 @@ public class MainWindowTests : IDisposable
 	{
 		Rectangle cell = grid.GetCellBounds(row, col);
 		MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, cell.X + cell.Width / 2, cell.Y + cell.Height / 2, 0);
+		Cursor.Position = grid.PointToScreen(e.Location);
 		typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { e });
 		typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { EventArgs.Empty });
 		Application.DoEvents();
@@ -58,6 +59,11 @@ public class MainWindowTests : IDisposable
 		window.Call("Form_KeyDown", window.Form, new KeyEventArgs(Keys.Return));
 		Assert.True(textData.Visible);
 		Assert.Equal("0.000", grid[0, 2]);
+
+		// Tab with a bad value keeps the editor on its own cell too.
+		window.Call("Form_KeyDown", window.Form, new KeyEventArgs(Keys.Tab));
+		Assert.True(textData.Visible);
+		Assert.Equal(new DataGridCell(0, 2), grid.CurrentCell);
 
 		textData.Text = "12.5";
 		window.Call("Form_KeyDown", window.Form, new KeyEventArgs(Keys.Tab));
@@ -224,6 +230,136 @@ public class MainWindowTests : IDisposable
 		finally
 		{
 			Config.tripComment = comment;
+		}
+	}
+
+	[Fact]
+	public void ReferenceGridTakesTabAndRefusesABadCoordinate()
+	{
+		window.Press("toolBarData");
+		DataGrid grid = window.Get<DataGrid>("dataGridRef");
+		TextBox textData = window.Get<TextBox>("textData");
+		Tap(grid, 0, 1);
+		Tap(grid, 0, 1);
+		textData.Text = "abc";
+		window.Call("Form_KeyDown", window.Form, new KeyEventArgs(Keys.Return));
+		Assert.True(textData.Visible);
+		Assert.False(window.Survey.undo.CanUndo());
+
+		textData.Text = "12.5";
+		window.Key(textData, Keys.Tab);
+		Assert.Equal("12.50", grid[0, 1]);
+		Assert.True(textData.Visible);
+		Assert.Equal(new DataGridCell(0, 2), grid.CurrentCell);
+	}
+
+	[Fact]
+	public void DeletingTheCurrentLastRowLeavesAUsableGrid()
+	{
+		window.Shot("1.0", "1.1", "10", "90", "0");
+		window.Shot("1.1", "1.2", "5", "0", "10");
+		DataGrid grid = window.Get<DataGrid>("dataGrid");
+		grid.CurrentCell = new DataGridCell(2, 1);
+		Rectangle cell = grid.GetCellBounds(2, 1);
+		typeof(MainForm).GetField("contextPos", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(window.Form, new Point(cell.X + 2, cell.Y + 2));
+		window.Call("menuDelete_Click", null, EventArgs.Empty);
+		Assert.Equal(2, window.Survey.database.Count);
+		Assert.True(grid.CurrentRowIndex < 2);
+		// As a tap on another cell sets it.
+		grid.CurrentCell = new DataGridCell(0, 2);
+		Assert.Equal(new DataGridCell(0, 2), grid.CurrentCell);
+	}
+
+	[Fact]
+	public void ArrowKeyPansTheShownMapAndKeepsTheFocus()
+	{
+		window.Press("toolBarMap");
+		MapView view = window.Get<MapView>("mapView");
+		view.Focus();
+		int x, y;
+		window.Form.dataSet.mapMap.Screen2World(view.Width >> 3, 0, out x, out y);
+		window.Key(view, Keys.Right);
+		int x0, y0;
+		window.Form.dataSet.mapMap.Screen2World(0, 0, out x0, out y0);
+		Assert.Equal(x, x0);
+		Assert.True(view.Focused);
+	}
+
+	[Fact]
+	public void PanelsEndAtTheToolbarsTopFromTheStart()
+	{
+		int top = window.Get<ToolBar>("toolBar").Top;
+		Assert.Equal(top, window.Get<Panel>("panelData").Bottom);
+		window.Press("toolBarMap");
+		Assert.Equal(top, window.Get<Panel>("panelMap").Bottom);
+		window.Press("toolBarSketch");
+		Assert.Equal(top, window.Get<Panel>("panelPaint").Bottom);
+	}
+
+	[Fact]
+	public void CrossSectionsAreVerticalInPlanAndAsChosenInSideView()
+	{
+		window.Shot("1.0", "1.1", "10", "90", "0");
+		typeof(MainForm).GetField("contextStation", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(window.Form, window.Survey.database[1]);
+		FieldInfo direction = typeof(XSection).GetField("direction", BindingFlags.NonPublic | BindingFlags.Instance);
+		// A horizontal section has no direction (-1); a vertical one faces along the shot.
+		window.Call("menuXSect_Click", null, EventArgs.Empty);
+		Assert.Equal(0x4000, direction.GetValue(XSection.actual));
+		window.Call("menuXSectV_Click", null, EventArgs.Empty);
+		Assert.Equal(0x4000, direction.GetValue(XSection.actual));
+		window.Call("menuXSectH_Click", null, EventArgs.Empty);
+		Assert.Equal(-1, direction.GetValue(XSection.actual));
+		XSection.actual = null;
+	}
+
+	[Fact]
+	public void OptionsMenuChecksFeetAndTogglesTheTitleBar()
+	{
+		bool title = Config.titleVisible;
+		try
+		{
+			window.Call("menuFeet_Click", null, EventArgs.Empty);
+			window.Call("menuOpt_Popup", null, EventArgs.Empty);
+			Assert.True(window.Get<MenuItem>("menuFeet").Checked);
+			Assert.False(window.Get<MenuItem>("menuMeter").Checked);
+
+			Config.titleVisible = true;
+			window.Call("menuTitle_Click", null, EventArgs.Empty);
+			Assert.False(Config.titleVisible);
+			window.Call("menuTitle_Click", null, EventArgs.Empty);
+			Assert.True(Config.titleVisible);
+			Assert.Equal(FormWindowState.Normal, window.Form.WindowState);
+		}
+		finally
+		{
+			window.Call("menuMeter_Click", null, EventArgs.Empty);
+			Config.titleVisible = title;
+		}
+	}
+
+	[Fact]
+	public void CalibrationGridClicksStepTheGroupWithNoTextBoxLeftOver()
+	{
+		CalibForm calib = window.Get<CalibForm>("calibForm");
+		Calibrate.dirty = false;
+		calib.Show();
+		try
+		{
+			typeof(CalibForm).GetMethod("menuInitial_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(calib, new object[] { null, EventArgs.Empty });
+			Application.DoEvents();
+			DataGrid grid = (DataGrid)typeof(CalibForm).GetField("dataGrid", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(calib);
+			CalibEntry entry = (CalibEntry)Calibrate.database[2];
+			Tap(grid, 2, 1);
+			Assert.Equal("B", entry.Group);
+			Tap(grid, 2, 1);
+			Tap(grid, 3, 5);
+			Assert.Equal(" ", entry.Group);
+			foreach (DataGridTextBoxColumn column in grid.TableStyles[0].GridColumnStyles)
+				Assert.False(column.TextBox.Visible);
+		}
+		finally
+		{
+			calib.Hide();
 		}
 	}
 }

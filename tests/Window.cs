@@ -42,6 +42,15 @@ sealed class Window : IDisposable
 		Call("toolBar_ButtonClick", null, new ToolBarButtonClickEventArgs(Get<ToolBarButton>(button)));
 	}
 
+	/// <summary>A key press as Mono's message loop hands it to the focused control.</summary>
+	internal void Key(Control focused, Keys key)
+	{
+		Message m = Message.Create(focused.Handle, 0x100, (IntPtr)key, IntPtr.Zero);
+		if (focused.PreProcessControlMessage(ref m) != PreProcessControlState.MessageProcessed)
+			typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(focused, new object[] { m });
+		Application.DoEvents();
+	}
+
 	internal void Call(string method, params object[] args)
 	{
 		typeof(MainForm).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Form, args);
