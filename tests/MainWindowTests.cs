@@ -155,7 +155,7 @@ public class MainWindowTests : IDisposable
 		window.Shot("1.0", "1.1", "10", "90", "0");
 		DataGrid grid = window.Get<DataGrid>("dataGrid");
 		Rectangle cell = grid.GetCellBounds(1, 2);
-		typeof(MainForm).GetField("contextPos", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(window.Form, new Point(cell.X + 2, cell.Y + 2));
+		window.Set("contextPos", new Point(cell.X + 2, cell.Y + 2));
 		window.Call("menuInsert_Click", null, EventArgs.Empty);
 		Assert.Equal(3, window.Survey.database.Count);
 		Assert.Equal("", ((Station)window.Survey.database[1]).To);
@@ -261,7 +261,7 @@ public class MainWindowTests : IDisposable
 		DataGrid grid = window.Get<DataGrid>("dataGrid");
 		grid.CurrentCell = new DataGridCell(2, 1);
 		Rectangle cell = grid.GetCellBounds(2, 1);
-		typeof(MainForm).GetField("contextPos", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(window.Form, new Point(cell.X + 2, cell.Y + 2));
+		window.Set("contextPos", new Point(cell.X + 2, cell.Y + 2));
 		window.Call("menuDelete_Click", null, EventArgs.Empty);
 		Assert.Equal(2, window.Survey.database.Count);
 		Assert.True(grid.CurrentRowIndex < 2);
@@ -300,7 +300,7 @@ public class MainWindowTests : IDisposable
 	public void CrossSectionsAreVerticalInPlanAndAsChosenInSideView()
 	{
 		window.Shot("1.0", "1.1", "10", "90", "0");
-		typeof(MainForm).GetField("contextStation", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(window.Form, window.Survey.database[1]);
+		window.Set("contextStation", window.Survey.database[1]);
 		FieldInfo direction = typeof(XSection).GetField("direction", BindingFlags.NonPublic | BindingFlags.Instance);
 		// A horizontal section has no direction (-1); a vertical one faces along the shot.
 		window.Call("menuXSect_Click", null, EventArgs.Empty);

@@ -36,6 +36,11 @@ sealed class Window : IDisposable
 		return (T)typeof(MainForm).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
 	}
 
+	internal void Set(string field, object value)
+	{
+		typeof(MainForm).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Form, value);
+	}
+
 	/// <summary>A press of the toolbar button as the toolbar reports it.</summary>
 	internal void Press(string button)
 	{
