@@ -916,11 +916,16 @@ namespace PocketTopo
         /// <summary>
         /// The first tap only selects a cell. A tap inside the cell that is already current sets
         /// cellClicked, and Click or DoubleClick then opens the editor. Any open editor is saved
-        /// first.
+        /// first; one with a refused value stays open on its own cell.
         /// </summary>
         private void dataGrid_MouseDown(object sender, MouseEventArgs e)
         {
             CloseGridEdit(true);
+            if (textData.Visible)
+            {
+                cellClicked = false;
+                return;
+            }
 
             try
             {
@@ -938,6 +943,12 @@ namespace PocketTopo
         private void dataGrid_Click(object sender, EventArgs e)
         {
             if (cellClicked) OpenGridEdit();
+            else if (textData.Visible)
+            {
+                // The grid has moved to the tapped cell; a refused value keeps its own.
+                activeGrid.CurrentCell = activeCell;
+                textData.Focus();
+            }
         }
 
         /// <summary>

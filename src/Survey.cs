@@ -898,9 +898,10 @@ using System.Drawing;
 
 	    /// <summary>
 	    /// Swaps the cell text with the stored text on each call. Nothing is recorded if the text
-	    /// is unchanged or Station.error is set.
+	    /// is unchanged or the station refuses it (Station.error, cleared first).
 	    /// </summary>
 	    internal override bool Do() {
+	      Station.error = false;
 	      Station dat = (Station)data[row];
 	      string oldText = dat.Get(col);
 	      if (oldText != text) {

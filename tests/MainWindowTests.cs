@@ -253,6 +253,54 @@ public class MainWindowTests : IDisposable
 		Assert.Equal(new DataGridCell(0, 2), grid.CurrentCell);
 	}
 
+	/// <summary>Opens the editor on the first row's Dist and has it refuse "abc".</summary>
+	TextBox RefuseInDist(DataGrid grid)
+	{
+		TextBox textData = window.Get<TextBox>("textData");
+		Tap(grid, 0, 2);
+		Tap(grid, 0, 2);
+		textData.Text = "abc";
+		window.Call("Form_KeyDown", window.Form, new KeyEventArgs(Keys.Return));
+		return textData;
+	}
+
+	[Fact]
+	public void AfterARefusedValueEachSaveIsJudgedByItsOwnText()
+	{
+		DataGrid grid = window.Get<DataGrid>("dataGrid");
+		RefuseInDist(grid);
+		// Undo while the editor is open only cancels the edit.
+		window.Press("toolBarUndo");
+		Tap(grid, 0, 5);
+		Tap(grid, 0, 5);
+		window.Get<TextBox>("textComm").Text = "wet";
+		Tap(grid, 0, 2);
+		Assert.Equal("wet", ((Station)window.Survey.database[0]).Get(5));
+		Assert.True(window.Survey.undo.CanUndo());
+
+		TextBox textData = RefuseInDist(grid);
+		textData.Text = "0.000";
+		window.Call("Form_KeyDown", window.Form, new KeyEventArgs(Keys.Return));
+		Assert.False(textData.Visible);
+	}
+
+	[Fact]
+	public void TapOnAnotherCellLeavesARefusedValueInItsOwnEditor()
+	{
+		DataGrid grid = window.Get<DataGrid>("dataGrid");
+		TextBox textData = RefuseInDist(grid);
+		Tap(grid, 0, 5);
+		Tap(grid, 0, 5);
+		Assert.False(window.Get<TextBox>("textComm").Visible);
+		Assert.Equal("abc", textData.Text);
+		Assert.Equal(new DataGridCell(0, 2), grid.CurrentCell);
+
+		textData.Text = "7";
+		window.Call("Form_KeyDown", window.Form, new KeyEventArgs(Keys.Return));
+		Assert.Equal("7.000", grid[0, 2]);
+		Assert.Equal("", ((Station)window.Survey.database[0]).Get(5));
+	}
+
 	[Fact]
 	public void DeletingTheCurrentLastRowLeavesAUsableGrid()
 	{
