@@ -8,17 +8,7 @@ namespace Microsoft.WindowsCE.Forms
 {
 	public class InputPanel
 	{
-		bool enabled;
-
-		public InputPanel()
-		{
-		}
-
-		public bool Enabled
-		{
-			get { return enabled; }
-			set { enabled = value; }
-		}
+		public bool Enabled { get; set; }
 
 		public Rectangle VisibleDesktop
 		{
