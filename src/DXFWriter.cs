@@ -1,6 +1,7 @@
 using System.Drawing;
 using System.IO;
 using System.Drawing.Drawing2D;
+using System.Windows.Forms;
 
 namespace PocketTopo {
 	/// <summary>
@@ -157,14 +158,14 @@ namespace PocketTopo {
 			else w.WriteLine("Sketch");
 			w.WriteLine(40);
 			// The text height is a fixed 1.5 and is not divided by scale.
-			w.WriteLine(1.5);
+			w.WriteLine(1.5.ToString(Exporter.inv));
 			w.WriteLine(1);
 			w.WriteLine(str);
 			DxfCoord(p, 0, x0, y0);
 		}
 
 		internal static void WriteDXF(string name, Survey survey, Drawing list, int scale, Options opt) {
-			// Errors are swallowed, and a partly written file may remain.
+			// An error is reported with the file name, and a partly written file may remain.
 			try {
 				using (FileStream stream = File.Open(name, FileMode.Create)) {
 					using (TextWriter w = new StreamWriter(stream)) {
@@ -207,11 +208,11 @@ namespace PocketTopo {
 						w.WriteLine(73);
 						w.WriteLine(2);
 						w.WriteLine(40);
-						w.WriteLine(0.6);
+						w.WriteLine(0.6.ToString(Exporter.inv));
 						w.WriteLine(49);
-						w.WriteLine(0.3);
+						w.WriteLine(0.3.ToString(Exporter.inv));
 						w.WriteLine(49);
-						w.WriteLine(-0.3);
+						w.WriteLine((-0.3).ToString(Exporter.inv));
 						w.WriteLine(0);
 						w.WriteLine("ENDTAB");
 						w.WriteLine(0);
@@ -238,6 +239,7 @@ namespace PocketTopo {
 					}
 				}
 			} catch {
+				MessageBox.Show(Exporter.main.fileError.Text + name);
 			}
 		}
 	}

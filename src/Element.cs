@@ -567,7 +567,12 @@ namespace PocketTopo
                     return true;
                 }
             }
-            catch { }
+            catch
+            {
+                // What was read so far stays, counted as changed.
+                Close();
+                MessageBox.Show(main.fileError.Text + name);
+            }
             return false;
         }
 

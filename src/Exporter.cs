@@ -71,7 +71,9 @@ namespace PocketTopo
 				}
 			}
 			catch
-			{ }
+			{
+				MessageBox.Show(main.fileError.Text + name);
+			}
 		}
 	}
 }

@@ -33,6 +33,7 @@ namespace PocketTopo {
 				}
 			}
 			catch {
+				System.Windows.Forms.MessageBox.Show(Exporter.main.fileError.Text + name);
 			}
 		}
 	}

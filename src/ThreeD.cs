@@ -291,7 +291,7 @@ class ThreeD {
 				w.WriteLine(0); w.WriteLine("EOF");
 			}
 		} catch {
-			// ignore
+			System.Windows.Forms.MessageBox.Show(Exporter.main.fileError.Text + name);
 		}
 	}
 }

@@ -349,7 +349,7 @@ namespace PocketTopo
 				for (int i = 1; i < refs.Count; i++) {
 					if (refs[i] != null) {
 						LineHeader(w, -6, i, 1, 1);
-						w.WriteLine(Limit(((Reference)refs[i]).name, 55));
+						w.WriteLine(Limit(((Reference)refs[i]).name ?? "", 55));
 					}
 				}
 				for (int i = 1; i < refs.Count; i++) {

@@ -40,7 +40,7 @@ namespace PocketTopo
 		{
 			// get the current data from the main form
 			Survey data = ActualSurvey();
-			// Read and write errors are swallowed, so a failed export leaves no message.
+			// A read or write error is reported with the output file's name.
 			try
 			{
 				Toporobot tr = null;
@@ -70,7 +70,9 @@ namespace PocketTopo
 				}
 			}
 			catch
-			{ }
+			{
+				MessageBox.Show(main.fileError.Text + outname);
+			}
 		}
 
 		/// <summary>

@@ -236,7 +236,10 @@ namespace PocketTopo
 					txt.Close();
 				}
 			}
-			catch { }
+			catch
+			{
+				MessageBox.Show(main.fileError.Text + name);
+			}
 			wr = null;
 			stations = null;
 		}

@@ -315,6 +315,9 @@ namespace PocketTopo
 				}
 				Close();
 			} catch {
+				// What was read so far stays, counted as changed.
+				Close();
+				MessageBox.Show(main.fileError.Text + name);
 			}
 			// Cleared so the importer holds nothing between imports.
 			rd = null;

@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using PocketTopo;
 using Xunit;
 
@@ -50,16 +52,27 @@ public class ExportImportTests : IDisposable
 	}
 
 	[Fact]
-	public void DxfExportWritesPlanAndSideView()
+	public void DxfExportWritesPlanAndSideViewWithDecimalPointsInAnyCulture()
 	{
-		DXFWriter.Options opt = DXFWriter.Options.ENS | DXFWriter.Options.ENL;
-		DXFWriter.WriteDXF(File("plan.dxf"), window.Survey, window.Form.dataSet.outline, 500, opt);
-		DXFWriter.WriteDXF(File("side.dxf"), window.Survey, window.Form.dataSet.sideview, 500, opt | DXFWriter.Options.SIDE);
+		CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+		Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+		try
+		{
+			DXFWriter.Options opt = DXFWriter.Options.ENS | DXFWriter.Options.ENL;
+			DXFWriter.WriteDXF(File("plan.dxf"), window.Survey, window.Form.dataSet.outline, 500, opt);
+			DXFWriter.WriteDXF(File("side.dxf"), window.Survey, window.Form.dataSet.sideview, 500, opt | DXFWriter.Options.SIDE);
+		}
+		finally
+		{
+			Thread.CurrentThread.CurrentCulture = culture;
+		}
 		foreach (string name in new string[] { "plan.dxf", "side.dxf" })
 		{
 			string text = System.IO.File.ReadAllText(File(name));
 			Assert.Contains("ENTITIES", text);
 			Assert.Contains("1.3", text);
+			// The dash pattern and the label height too.
+			Assert.DoesNotContain(",", text);
 			Assert.EndsWith("EOF", text.TrimEnd());
 		}
 	}
@@ -86,6 +99,38 @@ public class ExportImportTests : IDisposable
 		import.ReadImport(File("cave.tro"));
 		import.Update();
 		Assert.Equal(positions, window.Positions());
+	}
+
+	[Fact]
+	public void ExportsToAPathThatCannotBeWrittenShowTheFileError()
+	{
+		string missing = Path.Combine(window.Folder, "missing", "cave");
+		Assert.Equal(1, Window.Messages(() => Exporter.WriteText(missing + ".txt", window.Survey)));
+		Assert.Equal(1, Window.Messages(() => new ToporobotExp().WriteExport(null, missing + ".Text", 1, 1, false, false, true, false)));
+	}
+
+	[Fact]
+	public void ImportsOfABadFileShowTheFileErrorAndKeepWhatWasRead()
+	{
+		System.IO.File.WriteAllLines(File("bad.tro"), new string[] {
+			"Param Deca Degd Clino Degd 0.0000 Dir,Dir,Dir Inc Std",
+			"1_0 1_1 10.00 90.00 0.00 * * * * N I",
+			"1_1 1_2 ten 90.00 0.00 * * * * N I" });
+		VisualTopoImp visualTopo = new VisualTopoImp();
+		visualTopo.Reset();
+		Assert.Equal(1, Window.Messages(() => visualTopo.ReadImport(File("bad.tro"))));
+		visualTopo.Update();
+		Assert.True(DataSet.Dirty);
+		Assert.Equal("1.1=100 0 0", window.Positions());
+
+		System.IO.File.WriteAllText(File("bad.Text"), "not a Toporobot file\r\n");
+		ToporobotImp toporobot = new ToporobotImp();
+		toporobot.Reset();
+		bool read = true;
+		Assert.Equal(1, Window.Messages(() => read = toporobot.ReadImport(File("bad.Text"))));
+		toporobot.Update();
+		Assert.False(read);
+		Assert.True(DataSet.Dirty);
 	}
 
 	[Fact]

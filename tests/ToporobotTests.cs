@@ -34,4 +34,16 @@ public class ToporobotTests
 		Assert.Equal("Ann", t.name2);
 		Assert.Equal(2026, t.year);
 	}
+
+	[Fact]
+	public void AReferenceWithoutANameIsWrittenWithAnEmptyOne()
+	{
+		// As a merged file gives one whose name line was empty.
+		Toporobot tr = new Toporobot();
+		tr.AddReference(1, 0).e = 600000;
+		StringWriter w = new StringWriter();
+		tr.Write(w);
+		Toporobot back = Toporobot.Read(new StringReader(w.ToString()));
+		Assert.Equal(600000, ((Toporobot.Reference)back.refs[1]).e);
+	}
 }

@@ -62,6 +62,29 @@ sealed class Window : IDisposable
 		Application.DoEvents();
 	}
 
+	/// <summary>Runs the action, closing each message box that it shows; returns how many it showed.</summary>
+	internal static int Messages(Action action)
+	{
+		int shown = 0;
+		using (Timer timer = new Timer())
+		{
+			timer.Interval = 50;
+			timer.Tick += delegate
+			{
+				foreach (Form f in Application.OpenForms)
+					if (f.GetType().DeclaringType == typeof(MessageBox))
+					{
+						shown++;
+						f.Close();
+						return;
+					}
+			};
+			timer.Start();
+			action();
+		}
+		return shown;
+	}
+
 	/// <summary>Appends a row and types the shot into it, as Tab and the grid editor do.</summary>
 	internal void Shot(string from, string to, string dist, string azimuth, string incl)
 	{
