@@ -481,8 +481,8 @@ namespace PocketTopo {
 			}
 		}
 		/// <summary>
-		/// A null name asks the user for a path. Any failure returns Cancel, so SaveDialog makes
-		/// the caller stop.
+		/// A null name asks the user for a path. Any failure is shown and returns Cancel, so
+		/// SaveDialog makes the caller stop.
 		/// </summary>
 		DialogResult SaveFile( string name ) {
 			DialogResult	dres = DialogResult.OK;
@@ -505,6 +505,7 @@ namespace PocketTopo {
 				}
 			} catch {
 				dres = DialogResult.Cancel;
+				MessageBox.Show( mainForm.fileError.Text + name );
 			}
 			return dres;
 		}
@@ -585,8 +586,10 @@ namespace PocketTopo {
 			if( SaveDialog() ) {
 				// The buffer is filled asynchronously and consumed in ShowProgress.
 				readData = new byte[48];
-				if( ! Link.StartRead( 0x8010, readData ) )
+				if( ! Link.StartRead( 0x8010, readData ) ) {
+					readData = null;
 					statusBar.Text = connFailed.Text;
+				}
 			}
 		}
 
@@ -614,11 +617,15 @@ namespace PocketTopo {
 		void menuExpText_Click( object sender, EventArgs e ) {
 			DialogResult	dres = txtFileDialog.ShowDialog();
 			if( dres == DialogResult.OK ) {
-				using( FileStream fs = File.Open( txtFileDialog.FileName, FileMode.Create ) ) {
-					using( TextWriter tw = new StreamWriter( fs ) ) {
-						Calibrate.SaveText( tw );
-						tw.Close();
+				try {
+					using( FileStream fs = File.Open( txtFileDialog.FileName, FileMode.Create ) ) {
+						using( TextWriter tw = new StreamWriter( fs ) ) {
+							Calibrate.SaveText( tw );
+							tw.Close();
+						}
 					}
+				} catch {
+					MessageBox.Show( mainForm.fileError.Text + txtFileDialog.FileName );
 				}
 			}
 		}

@@ -497,9 +497,9 @@ namespace PocketTopo
         }
 
         /// <summary>
-        /// The running assembly is scanned first, then every .dll in its folder. Any exception from
-        /// Directory.GetFiles or Assembly.LoadFrom is not caught here, so it reaches the
-        /// constructor.
+        /// The running assembly is scanned first, then every .dll in its folder; a native .dll is
+        /// skipped. Any other exception from Directory.GetFiles or Assembly.LoadFrom is not caught
+        /// here, so it reaches the constructor.
         /// </summary>
         private void LoadAssemblies()
         {
@@ -510,9 +510,15 @@ namespace PocketTopo
             string[] files = Directory.GetFiles(path, "*.dll");
             for (int i = 0; i < files.Length;i++)
             {
-                Assembly ass = Assembly.LoadFrom(files[i]);
-                if (ass != null)
-                    CheckAssembly(ass);
+                try
+                {
+                    Assembly ass = Assembly.LoadFrom(files[i]);
+                    if (ass != null)
+                        CheckAssembly(ass);
+                }
+                catch (BadImageFormatException)
+                {
+                }
             }
         }
 
@@ -697,8 +703,8 @@ namespace PocketTopo
 
         /// <summary>
         /// A dialog is shown when ask is true or when the name has no extension, which covers a
-        /// new, unnamed survey. Any exception from the dialog or the write turns into Abort.
-        /// Callers treat Abort differently from Cancel.
+        /// new, unnamed survey. Any exception from the dialog or the write is shown and turns
+        /// into Abort. Callers treat Abort differently from Cancel.
         /// </summary>
         private DialogResult SaveFile(string name, bool ask)
         {
@@ -728,6 +734,7 @@ namespace PocketTopo
             catch
             {
                 ret = DialogResult.Abort;
+                MessageBox.Show(fileError.Text + name);
             }
             return ret;
         }
@@ -1788,10 +1795,11 @@ namespace PocketTopo
                 survey.Append(database, newStation);
             }
 
-            if (row >= 0)
+            // The flags come from the row that the new one was inserted before.
+            if (row + 1 < database.Count)
             {
-                if (((Station)database[row]).flipped) newStation.flipped = true;
-                if (((Station)database[row]).projected) newStation.projected = true;
+                if (((Station)database[row + 1]).flipped) newStation.flipped = true;
+                if (((Station)database[row + 1]).projected) newStation.projected = true;
             }
         }
 

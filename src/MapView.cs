@@ -75,6 +75,7 @@ namespace PocketTopo
 			int h = survey.PaintOutline(map, g, a.ClipRectangle, true, 
 					Config.showMapId, MainForm.shotRd, null, MainForm.black, null);
 			a.Graphics.DrawImage(buffer,0,0);
+			g.Dispose();
 
 			// On the first paint only, if nothing was drawn, the view moves to the reference and
 			// repaints; Setup re-arms this.

@@ -77,8 +77,8 @@ namespace PocketTopo {
 				// Open requests are served on this thread so that they run after any pending
 				// close.
 				if (open) {
-					Link.Open();
 					open = false;
+					Link.Open();
 				}
 			}
 		}

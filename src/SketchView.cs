@@ -94,6 +94,7 @@ namespace PocketTopo {
 			}
 			count += list.Paint(g, e.ClipRectangle, xf, yf);
 			e.Graphics.DrawImage(buffer, 0, 0);
+			g.Dispose();
 			// On the first paint with nothing drawn, recentre on the reference point and paint
 			// again.
 			if (first && count == 0) {

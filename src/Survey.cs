@@ -477,7 +477,8 @@ using System.Drawing;
 	private ID GetRefId(int first) {
 	    Station s;
 	    // Starting at Count wraps to the first row. The search returns the from of the first
-	    // non-empty row, or the last row's from if all are empty.
+	    // non-empty row, or the last row's from if all are empty; with no rows it is UNDEF.
+	    if (database.Count == 0) return ID.UNDEF;
 	    if (first == database.Count) first = 0;
 	    s = (Station)database[first];
 	    while (s.from==ID.UNDEF && first<database.Count-1)
@@ -742,6 +743,7 @@ using System.Drawing;
 	internal Station GetEntry(ID from, ID to) {
 	    int actual = lastIndex;
 	    if (actual < dataBoundary || actual >= database.Count)		actual = dataBoundary;
+	    if (actual == database.Count) return null;	// no active rows
 	    int idx = actual;
 	    do {
 		Station s = (Station)database[idx];

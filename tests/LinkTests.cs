@@ -120,6 +120,24 @@ public class LinkTests : IDisposable
 	}
 
 	[Fact]
+	public void AReadThatCouldNotStartLeavesTheReadingsToALaterUpdate()
+	{
+		using (Window window = new Window())
+		{
+			CalibForm calib = window.Get<CalibForm>("calibForm");
+			Calibrate.dirty = false;
+			Config.portName = instrument.Port + "-gone";
+			calib.menuRead_Click(null, EventArgs.Empty);
+			Config.portName = instrument.Port;
+			Calibrate.Initial();
+			calib.menuUpdate_Click(null, EventArgs.Empty);
+			PollWhileBusy();
+			Assert.True(instrument.WaitFor("write 0x803c"));
+			Assert.Equal("24000", ((CalibEntry)Calibrate.database[1]).Gy);
+		}
+	}
+
+	[Fact]
 	public void CalibrationModeSendsReadingsThatArriveAsRows()
 	{
 		System.Windows.Forms.BindingSource database = new System.Windows.Forms.BindingSource();

@@ -89,6 +89,17 @@ public class MainWindowTests : IDisposable
 	}
 
 	[Fact]
+	public void SketchOfAStartWhoseSurveyIsGoneExportsToDxf()
+	{
+		using (Window started = new Window("gone.top"))
+		{
+			string file = Path.Combine(started.Folder, "plan.dxf");
+			Assert.Equal(0, Window.Messages(() => DXFWriter.WriteDXF(file, started.Survey, started.Form.dataSet.outline, 500, DXFWriter.Options.NONE)));
+			Assert.EndsWith("EOF", File.ReadAllText(file).TrimEnd());
+		}
+	}
+
+	[Fact]
 	public void SavedSurveyOpensWithTheSameRowsSketchAndTemplates()
 	{
 		window.Shot("1.0", "1.1", "10", "90", "0");
@@ -114,6 +125,15 @@ public class MainWindowTests : IDisposable
 		Assert.Equal(sketch, Bytes(window.Form.dataSet.outline));
 		Assert.Equal(2, window.Survey.references.Count);
 		Assert.Same(window.Survey.database, window.Get<DataGrid>("dataGrid").DataSource);
+	}
+
+	[Fact]
+	public void SaveToAPathThatCannotBeWrittenShowsTheFileErrorAndKeepsTheChanges()
+	{
+		window.Shot("1.0", "1.1", "10", "90", "0");
+		Config.actualFile = Path.Combine(window.Folder, "missing", "cave.top");
+		Assert.Equal(1, Window.Messages(() => window.Call("menuSave_Click", null, EventArgs.Empty)));
+		Assert.True(DataSet.Dirty);
 	}
 
 	[Fact]
@@ -213,6 +233,19 @@ public class MainWindowTests : IDisposable
 		Assert.Contains(Exporter.menu.MenuItems.Cast<MenuItem>(), m => m.Text == "VisualTopo...");
 		Assert.Contains(Importer.menu.MenuItems.Cast<MenuItem>(), m => m.Text == "Toporobot...");
 		Assert.Contains(Importer.menu.MenuItems.Cast<MenuItem>(), m => m.Text == "VisualTopo...");
+
+		// A native DLL beside the program is no extension and does not stop the start.
+		string native = Path.Combine(Path.GetDirectoryName(typeof(MainForm).Assembly.Location), "native.dll");
+		File.WriteAllBytes(native, new byte[] { 0x7f, 0x45, 0x4c, 0x46, 2, 1, 1, 0 });
+		try
+		{
+			using (Window started = new Window())
+				Assert.Contains(Exporter.menu.MenuItems.Cast<MenuItem>(), m => m.Text == "VisualTopo...");
+		}
+		finally
+		{
+			File.Delete(native);
+		}
 	}
 
 	[Fact]
@@ -383,6 +416,15 @@ public class MainWindowTests : IDisposable
 			window.Call("menuMeter_Click", null, EventArgs.Empty);
 			Config.titleVisible = title;
 		}
+	}
+
+	[Fact]
+	public void CalibrationSaveToAPathThatCannotBeWrittenShowsTheFileError()
+	{
+		CalibForm calib = window.Get<CalibForm>("calibForm");
+		object result = null;
+		Assert.Equal(1, Window.Messages(() => result = typeof(CalibForm).GetMethod("SaveFile", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(calib, new object[] { Path.Combine(window.Folder, "missing", "calib.cal") })));
+		Assert.Equal(DialogResult.Cancel, result);
 	}
 
 	[Fact]
