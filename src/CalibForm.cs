@@ -553,7 +553,6 @@ namespace PocketTopo {
 		void menuMenu_Popup(object sender, EventArgs e) {
 			menuStart.Enabled	= Config.portName != "";
 			menuStop.Enabled	= Config.portName != "";
-			int		ph	= Link.Progress();
 			// Coefficients are written only when a port is set, the link is idle and the current
 			// coefficients are valid.
 			menuUpdate.Enabled	= Config.portName != "" && ! Link.Busy() && Calibrate.CoeffValid();
@@ -575,7 +574,7 @@ namespace PocketTopo {
 			// Evaluating first makes sure the written coefficients match the current table.
 			Calibrate.Evaluate( true );
 			if( Calibrate.CoeffValid() ) {
-				if( ! Link.StartWrite( 0x8010, Calibrate.GetCoeff() ) )
+				if( ! Link.StartWrite( Calibrate.COEFF_ADDR, Calibrate.GetCoeff() ) )
 					statusBar.Text = connFailed.Text;
 			}
 		}
@@ -586,7 +585,7 @@ namespace PocketTopo {
 			if( SaveDialog() ) {
 				// The buffer is filled asynchronously and consumed in ShowProgress.
 				readData = new byte[48];
-				if( ! Link.StartRead( 0x8010, readData ) ) {
+				if( ! Link.StartRead( Calibrate.COEFF_ADDR, readData ) ) {
 					readData = null;
 					statusBar.Text = connFailed.Text;
 				}

@@ -166,8 +166,8 @@ namespace PocketTopo
 			while (t > 0) {
 				int length = 0;
 				Element l = null;
-				if (t == 1) l = new Polygon();
-				else if (t == 3) l = new XSection();
+				if (t == Polygon.id) l = new Polygon();
+				else if (t == XSection.id) l = new XSection();
 				if (l != null) {
 					l.Read(r);
 					if (p == null) elems = l;

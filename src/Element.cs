@@ -418,27 +418,27 @@ namespace PocketTopo
 				else if (st.dist == 0)
 					return;
 				// When the legs are steep to within the code's limit of vertical, up and down are
-				// written as true vertical, using 16384 as a quarter circle.
-				if (Math.Abs((int)dip) >= 16384 - (int)limit) dip = 0;
+				// written as true vertical.
+				if (Math.Abs((int)dip) >= Angle.A90DEG - limit) dip = 0;
 
 				if (st.left > 0)
 				{
-					Station exp = new Station(id, ID.UNDEF, (int)Math.Round(st.left * 1000), az - 16384, 0, 0, trip);
+					Station exp = new Station(id, ID.UNDEF, (int)Math.Round(st.left * 1000), az - Angle.A90DEG, 0, 0, trip);
 					survey.AddStation(exp);
 				}
 				if (st.right > 0)
 				{
-					Station exp = new Station(id, ID.UNDEF, (int)Math.Round(st.right * 1000), az + 16384, 0, 0, trip);
+					Station exp = new Station(id, ID.UNDEF, (int)Math.Round(st.right * 1000), az + Angle.A90DEG, 0, 0, trip);
 					survey.AddStation(exp);
 				}
 				if (st.up > 0)
 				{
-					Station exp = new Station(id, ID.UNDEF, (int)Math.Round(st.up * 1000), az, dip + 16384, 0, trip);
+					Station exp = new Station(id, ID.UNDEF, (int)Math.Round(st.up * 1000), az, dip + Angle.A90DEG, 0, trip);
 					survey.AddStation(exp);
 				}
 				if (st.down > 0)
 				{
-					Station exp = new Station(id, ID.UNDEF, (int)Math.Round(st.down * 1000), az, dip - 16384, 0, trip);
+					Station exp = new Station(id, ID.UNDEF, (int)Math.Round(st.down * 1000), az, dip - Angle.A90DEG, 0, trip);
 					survey.AddStation(exp);
 				}
 			}

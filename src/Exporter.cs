@@ -57,10 +57,10 @@ namespace PocketTopo
 					tw.Write("   (");
 					// Config.unit is millimetres per length unit: 1000 is metres, 304.8 is feet;
 					// other values are written as the number.
-					if (Config.unit == 1000)
+					if (Config.unit == Config.METER)
 						tw.Write("m");
 					else
-						if (Config.unit == 304.8)
+						if (Config.unit == Config.FEET)
 						tw.Write("feet");
 					else
 						tw.Write(Config.unit.ToString(inv));

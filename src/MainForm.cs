@@ -777,7 +777,7 @@ namespace PocketTopo
 
             if (Link.Poll(out ltype, out lItem, out lPitch, out lRoll))
             {
-                Station newShot = new Station(ID.UNDEF, ID.UNDEF, ltype, (Angle)lItem, (Angle)lPitch, lRoll, Trip.NewIdx());
+                Station newShot = new Station(ID.UNDEF, ID.UNDEF, ltype, lItem, lPitch, lRoll, Trip.NewIdx());
                 survey.AppendNew(newShot);
 
                 sketchView.Invalidate();
@@ -1338,7 +1338,7 @@ namespace PocketTopo
             // Angle units are read from fullCircle: 360 for degrees, 400 for grads.
             menuDeg.Checked = Config.fullCircle == 360;
             menuGrad.Checked = Config.fullCircle == 400;
-            menuMeter.Checked = Config.unit == 1000d;
+            menuMeter.Checked = Config.unit == Config.METER;
             // Units are compared by exact double equality: 1000 for metres and the feet value as
             // Config stores it. Any other value leaves both items unchecked.
             menuFeet.Checked = Config.unit == Config.FEET;

@@ -325,7 +325,7 @@ namespace PocketTopo
 		internal static Angle DeclCorrByIndex(int i)
 		{
 			if (i >= 0 && i < list.Count) return ((Trip)list[i]).Declination;
-			return (Angle)0;
+			return 0;
 		}
 
 		internal static short NewIdx()
@@ -336,7 +336,7 @@ namespace PocketTopo
 			// correction itself is then stored as zero.
 			if (Config.declCorr == -32768)
 			{
-				t.declCorr = (Angle)0;
+				t.declCorr = 0;
 				t.automatic = true;
 			}
 			else
@@ -420,11 +420,11 @@ namespace PocketTopo
 		{
 			date = new DateTime(r.r.ReadInt64());
 			Comment = r.r.ReadString();
-			declCorr = (Angle)r.r.ReadInt16();
-			if (declCorr == (Angle)(-32768))
+			declCorr = r.r.ReadInt16();
+			if (declCorr == -32768)
 			{
 				automatic = true;
-				declCorr = (Angle)0;
+				declCorr = 0;
 			}
 			else
 			{

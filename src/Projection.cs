@@ -7,20 +7,20 @@ namespace PocketTopo {
 		// Angles are clock-wise
 		internal static int SideProjection(Angle a1, Angle a2, int len, Angle a, bool flip1, bool flip2) {
 			int prj;
-			if ((int)a1 == int.MinValue) {
-				if ((int)a2 == int.MinValue) {
+			if (a1 == Angle.UNDEF) {
+				if (a2 == Angle.UNDEF) {
 					prj = 0;
 				} else {
 					prj = (int)(((long)len * Angle.Cos(a - a2)) >> 30);
 					if (flip2) prj = -prj;
 				}
-			} else if ((int)a2 == int.MinValue) {
+			} else if (a2 == Angle.UNDEF) {
 				prj = (int)(((long)len * Angle.Cos(a - a1)) >> 30);
 				if (flip1) prj = -prj;
 			} else {
 				int diff = (short)(a2 - a1);
 				diff = Math.Abs(diff);
-				int a1m = (short)(a - a1 + 0x8000);
+				int a1m = (short)(a - a1 + Angle.A180DEG);
 				int a2m = (short)(a - a2);
 				if (flip1 != flip2) {
 					if (Math.Abs(a1m) < Math.Abs(a2m)) {
@@ -47,7 +47,7 @@ namespace PocketTopo {
 					}
 					if ((short)(a2 - a1) < 0) am = -am;
 					// Example: a gap of 0x2000 (45 degrees) gives mid 0x3000 and dev 0x1800.
-					int mid = 0x4000 - (diff >> 1);
+					int mid = Angle.A90DEG - (diff >> 1);
 					int dev = mid >> 1;
 					if (Math.Abs(am) <= dev) {
 						prj = (int)(((long)len * Angle.Cos(am)) >> 30);

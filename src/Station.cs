@@ -392,16 +392,16 @@ namespace PocketTopo
 		internal Angle RealAzimuth()
 		{
 			// Magnetic azimuth plus the declination correction of this shot's trip.
-			return (Angle) (azimuth + (int) Trip.DeclCorrByIndex(trip));
+			return azimuth + Trip.DeclCorrByIndex(trip);
 		}
 
 		internal Angle FwAzimuth
 		{
 			get
 			{
-				// Zero-length entries have no direction; int.MinValue marks that.
+				// Zero-length entries have no direction; Angle.UNDEF marks that.
 				if (dist == 0)
-					return (Angle) int.MinValue;
+					return Angle.UNDEF;
 				else if (num == from)
 					return azimuth + Angle.A180DEG;
 				else
@@ -414,7 +414,7 @@ namespace PocketTopo
 			get
 			{
 				if (dist == 0)
-					return (Angle) int.MinValue;
+					return Angle.UNDEF;
 				else if (num == from)
 					return -incl;
 				else
@@ -590,7 +590,7 @@ namespace PocketTopo
 				int x1, y1;
 				m.World2Screen(start.x, start.y, out x1, out y1);
 
-				if ((flags & Flags.special) != 0 && (object) pen == (object) MainForm.black)
+				if ((flags & Flags.special) != 0 && pen == MainForm.black)
 					pen = MainForm.blue;
 
 				if (idx == survey.selectedRow)
@@ -601,7 +601,7 @@ namespace PocketTopo
 				{
 					if (idx == survey.selectedRow)
 						pen = MainForm.selectedDa;
-					else if ((object) pen == (object) MainForm.shotXs)
+					else if (pen == MainForm.shotXs)
 						pen = MainForm.shotDa;
 					else
 						return;

@@ -198,7 +198,7 @@ using System.Drawing;
 	    Station s = start;
 	    if (s.projected)
 		while (s.projected || s.dist == 0) s = s.start;
-	    int dd = Projection.SideProjection(s.FwAzimuth,(Angle)Int32.MinValue,dat.dd,dat.azimuth,s.flipped,false);
+	    int dd = Projection.SideProjection(s.FwAzimuth,Angle.UNDEF,dat.dd,dat.azimuth,s.flipped,false);
 	    dat.num = dat.from;
 	    dat.x = start.x + dat.dx;
 	    dat.y = start.y - dat.dy;

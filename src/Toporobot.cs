@@ -683,7 +683,7 @@ namespace PocketTopo
 				case 390:
 					return new Angle(a+200, 400);
 				default:
-					return (Angle)Int32.MinValue;
+					return Angle.UNDEF;
 			}
 		}
 		
@@ -711,7 +711,7 @@ namespace PocketTopo
 					return new Angle(Math.Asin(a/length));
 
 				default:
-					return (Angle)Int32.MinValue;
+					return Angle.UNDEF;
 			}
 		}
 	}

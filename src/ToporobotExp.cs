@@ -93,8 +93,8 @@ namespace PocketTopo
 			{
 				// rect. coord. of the actual vector
 				int x2, y2, z2, t2;
-				Angle.ToRect(100, (Angle)s.incl, out z2, out t2);
-				Angle.ToRect(t2, (Angle)s.azimuth, out x2, out y2);
+				Angle.ToRect(100, s.incl, out z2, out t2);
+				Angle.ToRect(t2, s.azimuth, out x2, out y2);
 				// projection of the actual vector onto the wall direction
 				int angleRad = x2 * dirx + y2 * diry + z2 * dirz;
 				if (angleRad > min)
@@ -110,15 +110,15 @@ namespace PocketTopo
 		}
 
 		/// <summary>
-		/// Left and right lie 0x4000, a quarter circle, either side of the bisector of incoming and
+		/// Left and right lie A90DEG, a quarter circle, either side of the bisector of incoming and
 		/// outgoing legs; up and down are tilted a quarter from the average inclination, or from
 		/// level when vertical is set.
 		/// </summary>
 		private void AddXSections(Toporobot.Station tst, Station d, Station next, bool vertical)
 		{
-			// int.MinValue marks a missing leg direction for AngleBisector.
-			Angle act_i = (Angle)int.MinValue, act_a = (Angle)int.MinValue;
-			Angle next_i = (Angle)int.MinValue, next_a = (Angle)int.MinValue;
+			// Angle.UNDEF marks a missing leg direction for AngleBisector.
+			Angle act_i = Angle.UNDEF, act_a = Angle.UNDEF;
+			Angle next_i = Angle.UNDEF, next_a = Angle.UNDEF;
 			
 			if (d.dist > 0)
 			{
@@ -135,17 +135,17 @@ namespace PocketTopo
 				if (d.dist == 0) // blind sight
 					return;
 
-			Angle dir = (Angle)Angle.AngleBisector(act_a, next_a);
+			Angle dir = Angle.AngleBisector(act_a, next_a);
 			Angle ay = 0;
 			// take average incl. for each wall
 			if (!vertical)
 			{
-				ay = (Angle)Angle.AngleBisector(act_i, next_i);
+				ay = Angle.AngleBisector(act_i, next_i);
 			}
-			tst.left = XSection((Angle)((int)dir - 0x4000), 0, d.cross);
-			tst.right = XSection((Angle)((int)dir + 0x4000), 0, d.cross);
-			tst.up = XSection(dir, (Angle)((int)ay + 0x4000), d.cross);
-			tst.down = XSection(dir, (Angle)((int)ay - 0x4000), d.cross);
+			tst.left = XSection(dir - Angle.A90DEG, 0, d.cross);
+			tst.right = XSection(dir + Angle.A90DEG, 0, d.cross);
+			tst.up = XSection(dir, ay + Angle.A90DEG, d.cross);
+			tst.down = XSection(dir, ay - Angle.A90DEG, d.cross);
 		}
 
 		private void AddInline(Toporobot tr, Toporobot.Station tst, Station s)

@@ -45,7 +45,7 @@ namespace PocketTopo
 				}
 				else
 				{
-					decl = (Angle)Config.declCorr;
+					decl = Config.declCorr;
 					auto = false;
 				}
 
@@ -109,8 +109,7 @@ namespace PocketTopo
 
 				if (trip == null)
 				{
-					ID id = Config.nextId;
-					id = new ID(textNextId.Text);
+					ID id = new ID(textNextId.Text);
 					// save values in preferences
 					Config.tripDate = date;
 					// 32768 is stored as the automatic marker; the constructor compares

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Windows.Forms;
 using System.IO;
-using ii = System.Int32;
 
 namespace PocketTopo
 {
@@ -34,32 +33,32 @@ namespace PocketTopo
 
 		/// <summary>
 		/// Picks the cross-section shot lying closest to the given direction and writes its length
-		/// projected onto that direction, in metres. When azimuth is ii.MinValue, or no shot scores
+		/// projected onto that direction, in metres. When azimuth is Angle.UNDEF, or no shot scores
 		/// above the threshold, 0.00 is written.
 		/// </summary>
 		private void WriteXSection(Angle azimuth, Angle incl, Station lines)
 		{
-			ii x = 0;
-			if (azimuth != ii.MinValue)
+			int x = 0;
+			if (azimuth != Angle.UNDEF)
 			{
 				// 1m long vector
-                ii z0;  // in azimuth direction: S(+)-N(-)
-                ii y0;  // in azimuth direction: W(+)-E(-)
+                int z0;  // in azimuth direction: S(+)-N(-)
+                int y0;  // in azimuth direction: W(+)-E(-)
 				Angle.ToRect(1000, incl, out z0, out y0);
-                ii x0;  // horizontal offset: W(+)-E(-)
+                int x0;  // horizontal offset: W(+)-E(-)
 				Angle.ToRect(y0, azimuth, out x0, out y0);
 
 				// scale factor to 1000 == 1m
-                ii F = 500000;
+                int F = 500000;
                 Station max = null;
 				for (Station line = lines; line != null; line = line.next)
 				{
-                    ii z;   // S/N
-                    ii y;   // W/E
+                    int z;   // S/N
+                    int y;   // W/E
 					Angle.ToRect(1000, line.incl, out z, out y);
-                    ii x1;   // W/E
+                    int x1;   // W/E
 					Angle.ToRect(y, line.azimuth, out x1, out y);
-                    ii f = x1*x0 + y*y0 + z*z0;
+                    int f = x1*x0 + y*y0 + z*z0;
 					if (f > F)
 					{
 						F = f;
@@ -67,7 +66,7 @@ namespace PocketTopo
 					}
 				}
 				if (max != null)
-					x = (ii)(((long)max.dist * F) / 1000000);
+					x = (int)(((long)max.dist * F) / 1000000);
 			}
             wr.Write(String.Format(inv, "{0,6:f2} ", (float)x / 1000.0));
 		}
@@ -86,20 +85,19 @@ namespace PocketTopo
 					back = fore;
 			}
 
-			ii front = ii.MinValue;
-			ii rear = ii.MinValue;
+			int front = Angle.UNDEF;
+			int rear = Angle.UNDEF;
 			if (st.dist > 0)
 				front = st.FwAzimuth;
 			if (back != null && back.dist > 0)
 				rear = back.FwAzimuth;
 			Angle avg = Angle.AngleBisector(front, rear);
 
-			// The offsets of 2048*8 turn the direction a quarter circle to either side and then up
-			// and down, assuming 65536 units make a full circle.
-			WriteXSection(avg - 2048*8, 0, st.cross);
-			WriteXSection(avg + 2048*8, 0, st.cross);
-			WriteXSection(avg, 2048*8, st.cross);
-			WriteXSection(avg, -2048*8, st.cross);
+			// A90DEG turns the direction a quarter circle to either side, and then up and down.
+			WriteXSection(avg - Angle.A90DEG, 0, st.cross);
+			WriteXSection(avg + Angle.A90DEG, 0, st.cross);
+			WriteXSection(avg, Angle.A90DEG, st.cross);
+			WriteXSection(avg, -Angle.A90DEG, st.cross);
 		}
 
 		private void WriteId(ID id)
@@ -199,8 +197,8 @@ namespace PocketTopo
 				wr.WriteLine(es.num.ToString().Replace('.', '_'));
 			}
 
-			// MinValue forces a Param line before the first data line.
-			Angle lastDecl = ii.MinValue;
+			// UNDEF forces a Param line before the first data line.
+			Angle lastDecl = Angle.UNDEF;
 			for (int i = 0; i < n; i++)
 			{
 				Station s = stations[i];

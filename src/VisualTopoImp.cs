@@ -91,10 +91,10 @@ namespace PocketTopo
 		/// </summary>
 		private Angle ParseAngle(string str, int unit, double dist) 
 		{
-			// A negative unit marks Vulcan: the value is subtracted from 0x4000, the inclination
+			// A negative unit marks Vulcan: the value is subtracted from A90DEG, the inclination
 			// XSections gives to upward shots.
 			if (unit < 0)
-				return (Angle)(0x4000 - (int)ParseAngle(str,-unit,dist));
+				return Angle.A90DEG - ParseAngle(str,-unit,dist);
 			double a = Double.Parse(str, inv);
 			if (unit == 60) { /* degrees, minutes and seconds */
 				// Packed as d.mmss: 12.3045 gives 12 + (30 + 45/60)/60 = 12.5125 degrees.
@@ -130,36 +130,36 @@ namespace PocketTopo
 		private void XSections(ID id, double dist, 
 			Angle azim, double nDist, Angle nAzi) 
 		{
-			if (dist == 0.0) azim = (Angle)int.MinValue;
-			if (nDist == 0.0) nAzi = (Angle)int.MinValue;
-			azim = (Angle)Angle.AngleBisector(azim,nAzi);
-			if ((int)azim == int.MinValue) return;
+			if (dist == 0.0) azim = Angle.UNDEF;
+			if (nDist == 0.0) nAzi = Angle.UNDEF;
+			azim = Angle.AngleBisector(azim,nAzi);
+			if (azim == Angle.UNDEF) return;
 			if (left > 0) {
 				Station s;
 				s = new Station(id, ID.UNDEF, (int)(left*1000),
-						(Angle)((int)azim-0x4000), (Angle)0, 
-						(byte)0, trip.Idx());
+						azim - Angle.A90DEG, 0, 
+						0, trip.Idx());
 				survey.AddStation(s);
 			}
 			if (right > 0) {
 				Station s;
 				s = new Station(id, ID.UNDEF, (int)(right*1000),
-						(Angle)((int)azim+0x4000), (Angle)0, 
-						(byte)0, trip.Idx());
+						azim + Angle.A90DEG, 0, 
+						0, trip.Idx());
 				survey.AddStation(s);
 			}
 			if (up > 0) {
 				Station s;
 				s = new Station(id, ID.UNDEF, (int)(up*1000),
-						azim,(Angle)0x4000, 
-						(byte)0, trip.Idx());
+						azim,Angle.A90DEG, 
+						0, trip.Idx());
 				survey.AddStation(s);
 			}
 			if (down > 0) {
 				Station s;
 				s = new Station(id, ID.UNDEF, (int)(down*1000),
-						azim,(Angle)(-0x4000),
-						(byte)0, trip.Idx());
+						azim,-Angle.A90DEG,
+						0, trip.Idx());
 				survey.AddStation(s);
 			}
 		}
@@ -205,7 +205,7 @@ namespace PocketTopo
 					else iUnit = 60;
 					if (str == "Vulc") iUnit = -iUnit;
 				}
-				decl = (Angle)(-(int)ParseAngle(NextField(), 60, 0));
+				decl = -ParseAngle(NextField(), 60, 0);
 				str = NextField();
 				// Three 3-letter flags at offsets 0, 4 and 8 invert azimuth, inclination and
 				// left/right.
@@ -216,7 +216,7 @@ namespace PocketTopo
 				}
 				// A new trip starts only when the declination changes, so Param lines with the
 				// same declination share a trip.
-				if (trip == null || (int)trip.DeclCorr != (int)decl) {
+				if (trip == null || trip.DeclCorr != decl) {
 					trip = new Trip();
 					trip.Date = DateTime.Today;
 					trip.DeclCorr = decl;
@@ -257,14 +257,14 @@ namespace PocketTopo
 			}
 			Angle azim = ParseAngle(NextField(), aUnit, 0);
 			Angle incl = ParseAngle(NextField(), iUnit, dist);
-			if (aInv) azim = (Angle)((int)azim + 0x8000);
-			if (iInv) incl = (Angle)(-(int)incl);
+			if (aInv) azim = azim + Angle.A180DEG;
+			if (iInv) incl = -incl;
 			// Dimensions read on a shot belong to its to-station and are added only when the next
 			// line is read; if that shot starts there, both legs give the direction.
 			if (id == prevId)
 				XSections(prevId,prevDist,prevAzim,dist,azim);
 			else 
-				XSections(prevId,prevDist,prevAzim,0,(Angle)int.MinValue);
+				XSections(prevId,prevDist,prevAzim,0,Angle.UNDEF);
 			prevId = nId;
 			prevDist = dist;
 			prevAzim = azim;
@@ -277,7 +277,7 @@ namespace PocketTopo
 			}
 
 			Station s = new Station(
-				id,nId,(int)(dist*1000),azim,incl,(byte)0,trip.Idx());
+				id,nId,(int)(dist*1000),azim,incl,0,trip.Idx());
 			survey.AddStation(s);
 
 			// Two fields are skipped; the comment is the text between the first and second ';'.
@@ -311,7 +311,7 @@ namespace PocketTopo
 					r.Close();
 					// Adds the dimensions still pending from the last shot.
 					XSections(prevId,prevDist,prevAzim,0,
-							(Angle)int.MinValue);
+							Angle.UNDEF);
 				}
 				Close();
 			} catch {
