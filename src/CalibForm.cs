@@ -54,7 +54,7 @@ namespace PocketTopo {
 		private System.Windows.Forms.Panel panel;
 		private System.Windows.Forms.MenuItem menuRead;
 		private System.Windows.Forms.MenuItem menuSep3;
-		private System.Windows.Forms.MenuItem menuItem1;
+		private System.Windows.Forms.MenuItem menuCoeff;
 		private System.Windows.Forms.MenuItem menuInitial;
 
 		MainForm	mainForm;
@@ -93,7 +93,7 @@ namespace PocketTopo {
 			this.menuStop = new System.Windows.Forms.MenuItem();
 			this.menuUpdate = new System.Windows.Forms.MenuItem();
 			this.menuSep3 = new System.Windows.Forms.MenuItem();
-			this.menuItem1 = new System.Windows.Forms.MenuItem();
+			this.menuCoeff = new System.Windows.Forms.MenuItem();
 			this.menuInitial = new System.Windows.Forms.MenuItem();
 			this.menuRead = new System.Windows.Forms.MenuItem();
 			this.menuEvaluate = new System.Windows.Forms.MenuItem();
@@ -145,7 +145,7 @@ namespace PocketTopo {
 			this.menuMenu.MenuItems.Add( this.menuStop );
 			this.menuMenu.MenuItems.Add( this.menuUpdate );
 			this.menuMenu.MenuItems.Add( this.menuSep3 );
-			this.menuMenu.MenuItems.Add( this.menuItem1 );
+			this.menuMenu.MenuItems.Add( this.menuCoeff );
 			resources.ApplyResources( this.menuMenu, "menuMenu" );
 			this.menuMenu.Popup += new System.EventHandler( this.menuMenu_Popup );
 			// 
@@ -218,11 +218,11 @@ namespace PocketTopo {
 			// 
 			resources.ApplyResources( this.menuSep3, "menuSep3" );
 			// 
-			// menuItem1
+			// menuCoeff
 			// 
-			this.menuItem1.MenuItems.Add( this.menuInitial );
-			this.menuItem1.MenuItems.Add( this.menuRead );
-			resources.ApplyResources( this.menuItem1, "menuItem1" );
+			this.menuCoeff.MenuItems.Add( this.menuInitial );
+			this.menuCoeff.MenuItems.Add( this.menuRead );
+			resources.ApplyResources( this.menuCoeff, "menuCoeff" );
 			// 
 			// menuInitial
 			// 

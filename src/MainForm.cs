@@ -7,6 +7,11 @@ using System.ComponentModel;
 
 namespace PocketTopo
 {
+    /// <summary>
+    /// The main window. It switches between three panels (data grids, map and sketch) that share
+    /// one toolbar. It routes each edit to the matching undo history and polls the measuring link
+    /// once per timer tick.
+    /// </summary>
     internal class MainForm : Form
     {
         private const int H = 12;
@@ -771,13 +776,13 @@ namespace PocketTopo
         /// </summary>
         private void timer_Tick(object sender, EventArgs e)
         {
-            int ltype;
-            short lItem, lPitch;
-            byte lRoll;
+            int dist;
+            short azimuth, incl;
+            byte roll;
 
-            if (Link.Poll(out ltype, out lItem, out lPitch, out lRoll))
+            if (Link.Poll(out dist, out azimuth, out incl, out roll))
             {
-                Station newShot = new Station(ID.UNDEF, ID.UNDEF, ltype, lItem, lPitch, lRoll, Trip.NewIdx());
+                Station newShot = new Station(ID.UNDEF, ID.UNDEF, dist, azimuth, incl, roll, Trip.NewIdx());
                 survey.AppendNew(newShot);
 
                 sketchView.Invalidate();
@@ -1264,9 +1269,6 @@ namespace PocketTopo
             this.pictSelBlue.Visible = false;
             this.pictSelGreen.Visible = false;
             this.pictSelRed.Visible = false;
-            // Internal form: the main window. It switches between three panels (data grids, map
-            // and sketch) that share one toolbar. It routes each edit to the matching undo history
-            // and polls the measuring link once per timer tick.
             this.pictSelDelete.Visible = false;
             this.pictSelMove.Visible = false;
 

@@ -88,7 +88,7 @@ namespace PocketTopo {
 			survey.GetRef(out xf, out yf, out xt, out yt);
 			if (side) {
 				// The side view swaps the reference axes, so the origin is taken from the opposite
-				// end's coordinates; Export.cs does the same swap.
+				// end's coordinates; Therion.cs and DXFWriter.cs do the same swap.
 				xf = yt;
 				yf = xt;
 			}

@@ -198,18 +198,18 @@ class ThreeD {
 	private void WriteConvexHull(){
 		Point p0, p1, p2;
 
-		// Despite the name, this finds the largest x. The two helper points just beyond it form a
-		// starting edge outside the point set.
-		int leftmost = int.MinValue;
+		// The largest x. The two helper points just beyond it form a starting edge outside the
+		// point set.
+		int maxX = int.MinValue;
 
 		p0 = points;
 		while (p0 != null) {
-			if (p0.x > leftmost) leftmost = p0.x;
+			if (p0.x > maxX) maxX = p0.x;
 			p0 = p0.next;
 		}
 
-		p1 = new Point(leftmost + 1, points.y, points.z);
-		p2 = new Point(leftmost + 1, points.y, points.z + 1);
+		p1 = new Point(maxX + 1, points.y, points.z);
+		p2 = new Point(maxX + 1, points.y, points.z + 1);
 
 		p0 = FindFace(p2, p1);
 

@@ -124,16 +124,16 @@ namespace PocketTopo
 		 */
 		internal static Toporobot Read(TextReader r)
 		{
-			Toporobot r0 = new Toporobot();
+			Toporobot tr = new Toporobot();
 
-			while (r0.ReadLine(r)) ;
+			while (tr.ReadLine(r)) ;
 
-			r0.actual = null;
+			tr.actual = null;
 
 			/* Whitespace an Namen kuerzen */
-			r0.CleanupTrips();
+			tr.CleanupTrips();
 
-			return r0;
+			return tr;
 		}
 
 		/*
@@ -219,30 +219,30 @@ namespace PocketTopo
 					else
 						cod.comment = cod.comment + sep + dat;
 				} else if (actual is Reference) {
-					Reference r0 = (Reference) actual;
-					if (r0.comment == null)
-						r0.comment = dat;
+					Reference rf = (Reference) actual;
+					if (rf.comment == null)
+						rf.comment = dat;
 					else
-						r0.comment = r0.comment + sep + dat;
+						rf.comment = rf.comment + sep + dat;
 				}
 			} else if (key == -6) {
 				/* Referenzpunkt-Ueberschrift */
-				Reference r1 = new Reference();
+				Reference rf = new Reference();
 				if (l.Length >= 26)
-					r1.name = l.Substring(25);
+					rf.name = l.Substring(25);
 				for (/**/; this.refs.Count <= @ref; this.refs.Add(null))
 					;
-				this.refs[@ref] = r1;
+				this.refs[@ref] = rf;
 				this.actual = null;
 			} else if (key == -5) {
 				/* Referenzpunkt-Daten */
-				Reference r2 = (Reference) this.refs[@ref];
-				r2.e = double.Parse(l.Substring(24, 12), inv);
-				r2.n = double.Parse(l.Substring(36, 12), inv);
-				r2.h = double.Parse(l.Substring(48, 12), inv);
-				r2.ser = Int32.Parse(l.Substring(60, 6));
-				r2.num = Int32.Parse(l.Substring(66, 6));
-				this.actual = r2;
+				Reference rf = (Reference) this.refs[@ref];
+				rf.e = double.Parse(l.Substring(24, 12), inv);
+				rf.n = double.Parse(l.Substring(36, 12), inv);
+				rf.h = double.Parse(l.Substring(48, 12), inv);
+				rf.ser = Int32.Parse(l.Substring(60, 6));
+				rf.num = Int32.Parse(l.Substring(66, 6));
+				this.actual = rf;
 			} else if (key == -4) {
 				/* Referenzpunkt-Fusszeile */
 				this.actual = null;
@@ -251,43 +251,43 @@ namespace PocketTopo
 				this.actual = null;
 			} else if (key == -2) {
 			    /* Anlass-Daten */
-				Trip trip2 = new Trip();
-				trip2.idx = @ref;
-				trip2.day = Int32.Parse(l.Substring(25, 2));
+				Trip tri = new Trip();
+				tri.idx = @ref;
+				tri.day = Int32.Parse(l.Substring(25, 2));
 				if (l[27] == '/') {
-					trip2.month = Int32.Parse(l.Substring(28, 2));
-					trip2.year = Int32.Parse(l.Substring(31, 2)) + 1900;
-					if (trip2.year < 1920)
-						trip2.year += 100; /* Y2D */
+					tri.month = Int32.Parse(l.Substring(28, 2));
+					tri.year = Int32.Parse(l.Substring(31, 2)) + 1900;
+					if (tri.year < 1920)
+						tri.year += 100; /* Y2D */
 				} else {
-					trip2.month = Int32.Parse(l.Substring(27, 2));
-					trip2.year = Int32.Parse(l.Substring(29, 4));
+					tri.month = Int32.Parse(l.Substring(27, 2));
+					tri.year = Int32.Parse(l.Substring(29, 4));
 				}
-				trip2.name1 = l.Substring(35, 12);
-				trip2.name2 = l.Substring(49, 12);
-				trip2.auto = Int32.Parse(l.Substring(61, 3)) != 0;
-				trip2.aziOffs = float.Parse(l.Substring(64, 8), inv);
-				trip2.inclOffs = Int32.Parse(l.Substring(72, 4)) / 10.0F;
-				trip2.color = Int32.Parse(l.Substring(76, 4));
+				tri.name1 = l.Substring(35, 12);
+				tri.name2 = l.Substring(49, 12);
+				tri.auto = Int32.Parse(l.Substring(61, 3)) != 0;
+				tri.aziOffs = float.Parse(l.Substring(64, 8), inv);
+				tri.inclOffs = Int32.Parse(l.Substring(72, 4)) / 10.0F;
+				tri.color = Int32.Parse(l.Substring(76, 4));
 				for (/**/; this.trips.Count <= @ref; this.trips.Add(null))
 					;
-				this.trips[@ref] = trip2;
-				this.actual = trip2;
+				this.trips[@ref] = tri;
+				this.actual = tri;
 			} else if (key == -1) {
 				/* Code-Daten */
-				Code code2 = new Code();
-				code2.idx = @ref;
-				code2.aziUnit = (int) Math.Round(double.Parse(l.Substring(24, 8), inv));
-				code2.inclUnit = (int) Math.Round(double.Parse(l.Substring(32, 8), inv));
-				code2.deltaLen = float.Parse(l.Substring(40, 8), inv);
-				code2.deltaAzi = float.Parse(l.Substring(48, 8), inv);
-				code2.deltaIncl = float.Parse(l.Substring(56, 8), inv);
-				code2.ratio = float.Parse(l.Substring(64, 8), inv);
-				code2.limit = float.Parse(l.Substring(72, 8), inv);
+				Code cod = new Code();
+				cod.idx = @ref;
+				cod.aziUnit = (int) Math.Round(double.Parse(l.Substring(24, 8), inv));
+				cod.inclUnit = (int) Math.Round(double.Parse(l.Substring(32, 8), inv));
+				cod.deltaLen = float.Parse(l.Substring(40, 8), inv);
+				cod.deltaAzi = float.Parse(l.Substring(48, 8), inv);
+				cod.deltaIncl = float.Parse(l.Substring(56, 8), inv);
+				cod.ratio = float.Parse(l.Substring(64, 8), inv);
+				cod.limit = float.Parse(l.Substring(72, 8), inv);
 				for (/**/; this.codes.Count <= @ref; this.codes.Add(null))
 					;
-				this.codes[@ref] = code2;
-				this.actual = code2;
+				this.codes[@ref] = cod;
+				this.actual = cod;
 			} else if (@ref == -2) {
 				/* Serie-Ueberschrift */
 				Series ser = new Series();
@@ -509,8 +509,8 @@ namespace PocketTopo
 				string[] lines = comment.Split(new char[] { '\r', '\n' });
 				int cnt = 254;
 				
-				foreach (string _car in lines) {
-					string co = Limit(_car.Trim(), cnt);
+				foreach (string line in lines) {
+					string co = Limit(line.Trim(), cnt);
 					if (co != "") {
 						cnt -= co.Length + 2;
 						LineHeader(w, ser, st, n++, -1);
@@ -631,11 +631,11 @@ namespace PocketTopo
 				return (Station) sta[stat];
 			}
 			
-			Station ore = new Station();
+			Station station = new Station();
 			
 			for (; sta.Count <= stat; sta.Add(null))
 				;
-			sta[stat] = ore;
+			sta[stat] = station;
 			
 			if (stat > ser.length) {
 				/* Serie verlaengern */
@@ -643,7 +643,7 @@ namespace PocketTopo
 					ser.endNum = stat;
 				ser.length = stat;
 			}
-			return ore;
+			return station;
 		}
 
 		internal Line AddLine(Station stat,

@@ -48,14 +48,14 @@ namespace PocketTopo
 				if (inname != null)
 				{
 					using (FileStream fs = File.OpenRead(inname))
-					using (TextReader tw = new StreamReader(fs, new MacEncoding()))
+					using (TextReader txt = new StreamReader(fs, new MacEncoding()))
 					{
-						tr = Toporobot.Read(tw);
-						tw.Close();
+						tr = Toporobot.Read(txt);
+						txt.Close();
 					}
 				}
-				using (FileStream fs2 = File.Open(outname, FileMode.Create))
-				using (TextWriter tw2 = new StreamWriter(fs2, new MacEncoding()))
+				using (FileStream fs = File.Open(outname, FileMode.Create))
+				using (TextWriter tw = new StreamWriter(fs, new MacEncoding()))
 				{
 					// Only a new file takes its name from the output file; a merged file keeps its
 					// own.
@@ -65,8 +65,8 @@ namespace PocketTopo
 						name = Path.GetFileNameWithoutExtension(outname);
 					}
 					AddToporobot(tr, name, data, code, trip, auto, manual, include, vertical);
-					tr.Write(tw2);
-					tw2.Close();
+					tr.Write(tw);
+					tw.Close();
 				}
 			}
 			catch
@@ -96,10 +96,10 @@ namespace PocketTopo
 				Angle.ToRect(100, s.incl, out z2, out t2);
 				Angle.ToRect(t2, s.azimuth, out x2, out y2);
 				// projection of the actual vector onto the wall direction
-				int angleRad = x2 * dirx + y2 * diry + z2 * dirz;
-				if (angleRad > min)
+				int dot = x2 * dirx + y2 * diry + z2 * dirz;
+				if (dot > min)
 				{
-					min = angleRad;
+					min = dot;
 					act = s;
 				}
 			}
@@ -289,10 +289,10 @@ namespace PocketTopo
 					int end = stations[k-1].num.Station();
 					if (station == end) // blind branch
 					{
-						Toporobot.Series obSeries;
-						obSeries = tr.AddSeries(series);
-						obSeries.endSer = fSeries;
-						obSeries.endNum = fStation;
+						Toporobot.Series robSeries;
+						robSeries = tr.AddSeries(series);
+						robSeries.endSer = fSeries;
+						robSeries.endNum = fStation;
 					}
 				}
 				else

@@ -140,11 +140,11 @@ namespace PocketTopo
 			wr.Write(s.num.ToString().Replace('.', '_').PadRight(10));
 			wr.Write("           ");
 
-            float az, incl, incl2;
-			s.GetAvDirection(out az, out incl, out incl2, false);
-            wr.Write(String.Format(inv, "{0,9:f2} ", az / 1000.0));
+            float dist, az, incl;
+			s.GetAvDirection(out dist, out az, out incl, false);
+            wr.Write(String.Format(inv, "{0,9:f2} ", dist / 1000.0));
+            wr.Write(String.Format(inv, "{0,7:f2} ", az * Config.fullCircle / 6.2831855f));
             wr.Write(String.Format(inv, "{0,7:f2} ", incl * Config.fullCircle / 6.2831855f));
-            wr.Write(String.Format(inv, "{0,7:f2} ", incl2 * Config.fullCircle / 6.2831855f));
 
 			WriteXSections(s, idx);
 
