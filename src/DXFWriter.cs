@@ -176,8 +176,8 @@ namespace PocketTopo {
 						w.WriteLine(9);
 						w.WriteLine("$ACADVER");
 						w.WriteLine(1);
-						// $INSUNITS 4 declares millimetres.
 						w.WriteLine("AC1002");
+						// $INSUNITS 4 declares millimetres.
 						w.WriteLine(9);
 						w.WriteLine("$INSUNITS");
 						w.WriteLine(70);
